@@ -567,7 +567,7 @@ public class GameUI : MonoBehaviour, MatchUpdateDelegate
         string message = "SURE YOU WANT TO LEAVE?";
         // The loss warning applies only to an online match already under way while the local team
         // is still playing.
-        if (board.gameLogic != null && board.gameLogic.gameType == GameType.OnlineMultiplayer && board.gameLogic.matchStarted && board.teamMap[0].status == Team.Status.Playing)
+        if (board.gameLogic != null && board.gameLogic.gameType == GameType.OnlineMultiplayer && board.gameLogic.matchStarted && board.teamMap[0].status == TeamStatus.Playing)
         {
             message = "LEAVING NOW WILL RESULT IN A LOSS!";
         }

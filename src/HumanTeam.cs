@@ -50,7 +50,7 @@ public class HumanTeam : Team
         else
         {
             if (board.current != index) return;
-            if (status != Status.Playing) return;
+            if (status != TeamStatus.Playing) return;
         }
 
         RaycastHit hit;

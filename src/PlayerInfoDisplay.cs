@@ -232,6 +232,7 @@ public class PlayerInfoDisplay : MonoBehaviour
             // Clears the custom error handles before the request so earlier handles do not apply
             // to it.
             LBClient.universal.setCustomErrorHandles(new LBClientResult[] { });
+            LBClient.universal.mapResponseFor("connect_fb", handleConnectToFB);
             LBClient.universal.connectPlayerToFB(token);
             WorkingScreen.instance.show("WORKING...");
         }

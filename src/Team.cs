@@ -92,7 +92,7 @@ public class Team : MonoBehaviour
         // and the other team slot 3, regardless of team index.
         if (board.gameLogic.teams.Length == 2 && board.gameLogic.gameType != GameType.LocalMultiplayer)
         {
-            if (teamInfo.playerType == PlayerType.Local)
+            if (teamInfo.playerType == TeamType.Human)
             {
                 playerUI = board.gameUI.playerUIs[0];
             }

@@ -99,7 +99,7 @@ public class UniAds : MonoBehaviour {
 		else ad.onLoadCallback = onLoadCallback;
 	}
 
-	public void loadAd(string name, bool forceLoad) {
+	public void loadAd(string name, bool forceLoad = false) {
 		adObjs[name].load(forceLoad);
 	}
 

@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// A modal alert with a title, a message and a row of buttons; a button runs its action (a null
+/// action only closes) after the alert closes.
+///
+/// Prefab: Resources "AlertPopup", a GameObject with this component and a RectTransform, made
+/// under the object named "Canvas" (or the first Canvas) on each alert. Its children:
+///   "Title"           Text
+///   "Message"         Text
+///   "ButtonsV"        RectTransform: parent of the buttons stacked top to bottom (showAlertV)
+///   "ButtonsH"        RectTransform: parent of the buttons side by side (showAlertH, showErrorAlert)
+///   "ButtonTemplate"  inactive Button (with an Image) whose child "Text" is a Text; copied once a
+///                     button, the copies named "Button0", "Button1", ... in the given order.
+/// </summary>
+public class AlertPopup : MonoBehaviour {
+
+	const string prefabName = "AlertPopup";
+	const float buttonSpacing = 20f;
+
+	static GameObject prefab;
+
+	List<OnAlertButtonPressed> actions = new List<OnAlertButtonPressed>();
+	bool closed;
+
+	public static void showErrorAlert(string title, string message, OnAlertButtonPressed onPressed = null) {
+		show(title, message, new List<string> { "OK" }, new List<OnAlertButtonPressed> { onPressed }, false);
+	}
+
+	public static void showAlertV(string title, string message, List<string> buttons, List<OnAlertButtonPressed> actions) {
+		show(title, message, buttons, actions, true);
+	}
+
+	public static void showAlertH(string title, string message, List<string> buttons, List<OnAlertButtonPressed> actions) {
+		show(title, message, buttons, actions, false);
+	}
+
+	static AlertPopup show(string title, string message, List<string> buttons, List<OnAlertButtonPressed> actions, bool vertical) {
+		Debug.Log("alert: " + title + (string.IsNullOrEmpty(message) ? "" : " - " + message) + " [" + string.Join(" | ", buttons) + "]");
+		if (prefab == null) prefab = Resources.Load<GameObject>(prefabName);
+		if (prefab == null) {
+			Debug.Log("alert: no " + prefabName + " prefab to show it with");
+			return null;
+		}
+
+		Transform parent = null;
+		GameObject canvas = GameObject.Find("Canvas");
+		if (canvas != null) parent = canvas.transform;
+		else {
+			Canvas anyCanvas = FindObjectOfType<Canvas>();
+			if (anyCanvas != null) parent = anyCanvas.transform;
+		}
+
+		GameObject popupObject = parent != null ? Instantiate(prefab, parent) : Instantiate(prefab);
+		popupObject.transform.SetAsLastSibling();
+		AlertPopup popup = popupObject.GetComponent<AlertPopup>();
+		popup.set(title, message, buttons, actions, vertical);
+		return popup;
+	}
+
+	void set(string title, string message, List<string> buttons, List<OnAlertButtonPressed> actions, bool vertical) {
+		transform.Find("Title").GetComponent<Text>().text = title;
+		transform.Find("Message").GetComponent<Text>().text = message;
+
+		Transform container = transform.Find(vertical ? "ButtonsV" : "ButtonsH");
+		transform.Find("ButtonsV").gameObject.SetActive(vertical);
+		transform.Find("ButtonsH").gameObject.SetActive(!vertical);
+
+		Button template = transform.Find("ButtonTemplate").GetComponent<Button>();
+		template.gameObject.SetActive(false);
+		Vector2 size = template.GetComponent<RectTransform>().sizeDelta;
+
+		this.actions = new List<OnAlertButtonPressed>();
+		for (int i = 0; i < buttons.Count; i++) {
+			// A missing action, like a null one, only closes.
+			this.actions.Add(actions != null && i < actions.Count ? actions[i] : null);
+
+			Button button = Instantiate(template, container);
+			button.name = "Button" + i;
+			button.gameObject.SetActive(true);
+			button.transform.Find("Text").GetComponent<Text>().text = buttons[i];
+
+			// No layout engine: the buttons are placed by hand, centred on the container.
+			RectTransform rect = button.GetComponent<RectTransform>();
+			float middle = (buttons.Count - 1) * 0.5f;
+			rect.anchoredPosition = vertical
+				? new Vector2(0f, (middle - i) * (size.y + buttonSpacing))
+				: new Vector2((i - middle) * (size.x + buttonSpacing), 0f);
+
+			int index = i;
+			button.onClick.AddListener(() => pressed(index));
+		}
+	}
+
+	void pressed(int index) {
+		if (closed) return;
+		closed = true;
+		if (SoundManager.manager != null) SoundManager.manager.playButtonClickSfx();
+		gameObject.SetActive(false);
+		Destroy(gameObject);
+		OnAlertButtonPressed action = actions[index];
+		if (action != null) action();
+	}
+}

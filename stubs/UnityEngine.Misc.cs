@@ -1,0 +1,382 @@
+// Stand-in for the Unity engine API (UnityEngine): input, screen, application, camera, physics
+// raycasts, renderers, materials, sprites, particles, text meshes and audio. Nothing is drawn or
+// heard: these keep the values the scripts set and record what would happen.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Web;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        Mouse0 = 323,
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    /// <summary>Input as the host fed it through PlayerLoop.Touch / PressKey; it lasts one frame.</summary>
+    public static class Input
+    {
+        public static Touch[] touches => (Touch[])PlayerLoop.s_Touches.Clone();
+        public static int touchCount => PlayerLoop.s_Touches.Length;
+        public static Vector3 mousePosition => PlayerLoop.s_MousePosition;
+        public static bool GetButtonDown(string buttonName) => buttonName == "Fire1" && PlayerLoop.s_Click;
+        public static bool GetMouseButtonDown(int button) => button == 0 && PlayerLoop.s_Click;
+        public static bool GetKeyDown(KeyCode key) => PlayerLoop.s_Keys.Contains(key);
+    }
+
+    public static class Screen
+    {
+        static int s_Width = 1080, s_Height = 1920;
+        static Rect? s_SafeArea;
+
+        public static int width => s_Width;
+        public static int height => s_Height;
+        public static Rect safeArea => s_SafeArea ?? new Rect(0, 0, s_Width, s_Height);
+
+        internal static void Set(int width, int height, Rect safe) { s_Width = width; s_Height = height; s_SafeArea = safe; }
+        internal static void ResetSize() { s_Width = 1080; s_Height = 1920; s_SafeArea = null; }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+    }
+
+    public static class Application
+    {
+        /// <summary>The stand-in plays the mobile (Android) build.</summary>
+        public static RuntimePlatform platform => RuntimePlatform.Android;
+        public static string version => "1.0";
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static string persistentDataPath
+        {
+            get { Directory.CreateDirectory(PlayerLoop.DataPath); return PlayerLoop.DataPath; }
+        }
+
+        public static void OpenURL(string url)
+        {
+            Console.WriteLine("OpenURL: " + url);
+            PlayerLoop.LastOpenedUrl = url;
+        }
+
+        public static void Quit() => PlayerLoop.Quit();
+    }
+
+    public sealed class WWW
+    {
+        public static string EscapeURL(string s) => HttpUtility.UrlEncode(s, Encoding.UTF8);
+    }
+
+    public struct LayerMask
+    {
+        public int value;
+
+        public static int NameToLayer(string layerName)
+        {
+            switch (layerName)
+            {
+                case "Default": return 0;
+                case "TransparentFX": return 1;
+                case "Ignore Raycast": return 2;
+                case "Water": return 4;
+                case "UI": return 5;
+                default: return -1;
+            }
+        }
+    }
+
+    /// <summary>Orthographic camera whose screen points are world points with the same x and y.</summary>
+    public sealed class Camera : Behaviour
+    {
+        [SerializeField] float m_OrthographicSize = 5f;
+        [SerializeField] bool m_Orthographic = true;
+        [SerializeField] Rect m_Rect = new Rect(0, 0, 1, 1);
+
+        /// <summary>The first enabled live camera tagged "MainCamera", else named "Main Camera", else the first enabled one.</summary>
+        public static Camera main
+        {
+            get
+            {
+                Camera byName = null, any = null;
+                foreach (var c in PlayerLoop.s_Components)
+                {
+                    if (!(c is Camera cam) || c.m_Destroyed || !cam.enabled || !c.m_GameObject.IsLive || !c.m_GameObject.activeInHierarchy) continue;
+                    if (c.m_GameObject.tag == "MainCamera") return cam;
+                    if (byName == null && c.m_GameObject.name == "Main Camera") byName = cam;
+                    if (any == null) any = cam;
+                }
+                return byName ?? any;
+            }
+        }
+
+        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
+        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
+        public Rect rect { get => m_Rect; set => m_Rect = value; }
+        public float aspect => Screen.width * m_Rect.width / (Screen.height * m_Rect.height);
+
+        public Ray ScreenPointToRay(Vector3 pos) => new Ray(new Vector3(pos.x, pos.y, transform.position.z), Vector3.forward);
+        public Vector3 ScreenToWorldPoint(Vector3 pos) => new Vector3(pos.x, pos.y, transform.position.z + pos.z);
+        public Vector3 WorldToScreenPoint(Vector3 pos) => new Vector3(pos.x, pos.y, pos.z - transform.position.z);
+    }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; internal set; }
+        public Transform transform => collider == null ? null : collider.transform;
+        public Vector3 point { get; internal set; }
+        public float distance { get; internal set; }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
+
+        /// <summary>The nearest enabled collider on an active object in layerMask whose bounds the ray enters.</summary>
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default;
+            float best = float.PositiveInfinity;
+            foreach (var c in PlayerLoop.s_Components)
+            {
+                if (!(c is Collider col) || c.m_Destroyed || !col.enabled) continue;
+                var go = c.m_GameObject;
+                if (!go.IsLive || !go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
+                if (Enter(ray, col.bounds, maxDistance, out float d) && d < best)
+                {
+                    best = d;
+                    hitInfo = new RaycastHit { collider = col, point = ray.GetPoint(d), distance = d };
+                }
+            }
+            return hitInfo.collider != null;
+        }
+
+        static bool Enter(Ray ray, Bounds b, float maxDistance, out float dist)
+        {
+            float tmin = 0f, tmax = maxDistance;
+            dist = 0f;
+            float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+            float[] mn = { b.min.x, b.min.y, b.min.z }, mx = { b.max.x, b.max.y, b.max.z };
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(d[i]) < 1e-8f)
+                {
+                    if (o[i] < mn[i] || o[i] > mx[i]) return false;
+                    continue;
+                }
+                float t1 = (mn[i] - o[i]) / d[i], t2 = (mx[i] - o[i]) / d[i];
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                tmin = Math.Max(tmin, t1);
+                tmax = Math.Min(tmax, t2);
+                if (tmin > tmax) return false;
+            }
+            dist = tmin;
+            return true;
+        }
+    }
+
+    public class Collider : Component
+    {
+        [SerializeField] bool m_Enabled = true;
+
+        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+    }
+
+    public sealed class BoxCollider : Collider
+    {
+        [SerializeField] Vector3 m_Center;
+        [SerializeField] Vector3 m_Size = Vector3.one;
+
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 size { get => m_Size; set => m_Size = value; }
+
+        /// <summary>World-space box around the transformed local box.</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 h = m_Size * 0.5f, min = Vector3.one * float.PositiveInfinity, max = Vector3.one * float.NegativeInfinity;
+                for (int i = 0; i < 8; i++)
+                {
+                    var corner = m_Center + new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z);
+                    var p = transform.TransformPoint(corner);
+                    min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
+                    max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
+                }
+                return new Bounds((min + max) * 0.5f, max - min);
+            }
+        }
+    }
+
+    public class Material : Object
+    {
+        [SerializeField] Color m_Color = Color.white;
+
+        internal Material() { }
+        public Material(Material source) { m_Color = source.m_Color; name = source.name; }
+
+        public Color color { get => m_Color; set => m_Color = value; }
+    }
+
+    public class Renderer : Component
+    {
+        [SerializeField] bool m_Enabled = true;
+        [SerializeField] Material m_Material;
+        bool m_OwnsMaterial;
+
+        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public Material sharedMaterial { get => m_Material; set { m_Material = value; m_OwnsMaterial = false; } }
+
+        /// <summary>This renderer's own material: copied from the shared one on first use, as in Unity.</summary>
+        public Material material
+        {
+            get
+            {
+                if (!m_OwnsMaterial)
+                {
+                    m_Material = m_Material != null ? new Material(m_Material) { name = m_Material.name + " (Instance)" } : new Material { name = "Default-Material (Instance)" };
+                    m_OwnsMaterial = true;
+                }
+                return m_Material;
+            }
+            set { m_Material = value; m_OwnsMaterial = true; }
+        }
+    }
+
+    public sealed class MeshRenderer : Renderer { }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        [SerializeField] Sprite m_Sprite;
+        [SerializeField] Color m_Color = Color.white;
+
+        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
+        public Color color { get => m_Color; set => m_Color = value; }
+    }
+
+    public sealed class TrailRenderer : Renderer
+    {
+        [SerializeField] Color m_StartColor = Color.white;
+        [SerializeField] Color m_EndColor = Color.white;
+
+        public Color startColor { get => m_StartColor; set => m_StartColor = value; }
+        public Color endColor { get => m_EndColor; set => m_EndColor = value; }
+    }
+
+    public sealed class ParticleSystem : Component
+    {
+        bool m_Playing;
+
+        public bool isPlaying => m_Playing && m_GameObject.activeInHierarchy;
+        public void Play() { if (m_GameObject.activeInHierarchy) m_Playing = true; }
+        public void Stop() => m_Playing = false;
+    }
+
+    public sealed class TextMesh : Component
+    {
+        [SerializeField] string m_Text = "";
+        [SerializeField] Color m_Color = Color.white;
+
+        public string text { get => m_Text; set => m_Text = value; }
+        public Color color { get => m_Color; set => m_Color = value; }
+    }
+
+    public sealed class Texture2D : Object
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+
+        public int width { get; }
+        public int height { get; }
+    }
+
+    public sealed class Sprite : Object
+    {
+        Sprite() { }
+
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+    }
+
+    public sealed class AudioClip : Object
+    {
+        AudioClip() { }
+
+        public float length { get; private set; }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
+    }
+
+    /// <summary>Keeps what would play: clip, volume, loop; PlayerLoop.PlayedClips lists every Play.</summary>
+    public sealed class AudioSource : Behaviour
+    {
+        [SerializeField] AudioClip m_Clip;
+        [SerializeField] float m_Volume = 1f;
+        [SerializeField] bool m_Loop;
+        [SerializeField] bool m_Mute;
+        bool m_Playing;
+        float m_StartedAt;
+
+        public AudioClip clip { get => m_Clip; set => m_Clip = value; }
+        public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
+        public bool loop { get => m_Loop; set => m_Loop = value; }
+        public bool mute { get => m_Mute; set => m_Mute = value; }
+
+        public bool isPlaying =>
+            m_Playing && m_Clip != null && (m_Loop || Time.unscaledTime - m_StartedAt < m_Clip.length);
+
+        public void Play()
+        {
+            if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
+            m_Playing = true;
+            m_StartedAt = Time.unscaledTime;
+            PlayerLoop.PlayedClips.Add(m_Clip == null ? "" : m_Clip.name);
+        }
+
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (!isActiveAndEnabled || clip == null) return;
+            PlayerLoop.PlayedClips.Add(clip.name);
+        }
+
+        public void Stop() => m_Playing = false;
+    }
+
+    public sealed class Canvas : Behaviour { }
+
+    public enum TextAnchor
+    {
+        UpperLeft, UpperCenter, UpperRight,
+        MiddleLeft, MiddleCenter, MiddleRight,
+        LowerLeft, LowerCenter, LowerRight,
+    }
+}
