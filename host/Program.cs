@@ -93,18 +93,37 @@ public static class Program
         return 0;
     }
 
-    static void Frames(int count)
+    /// <summary>
+    /// Runs frames of 1/30 s, paced to the clock; with --fast as quickly as the server answers:
+    /// a frame waits (up to the client's timeout) while a request to the server has no reply yet.
+    /// </summary>
+    public static void Frames(int count)
     {
         for (int i = 0; i < count && !PlayerLoop.QuitRequested; i++)
         {
             var started = DateTime.UtcNow;
+            if (fast) WaitForReplies();
             PlayerLoop.Step(frameTime);
-            if (!fast)
-            {
-                int left = (int)(frameTime * 1000 - (DateTime.UtcNow - started).TotalMilliseconds);
-                if (left > 0) Thread.Sleep(left);
-            }
+            int left = (int)(frameTime * 1000 - (DateTime.UtcNow - started).TotalMilliseconds);
+            if (!fast && left > 0) Thread.Sleep(left);
         }
+    }
+
+    static readonly FieldInfo pendingField = typeof(LBClient).GetField("pending", BindingFlags.NonPublic | BindingFlags.Instance);
+
+    static void WaitForReplies()
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(LBClient.timeoutSeconds + 1);
+        // Work handed to the background thread (a connect) is done when a marker queued after it runs.
+        if (Threading.threading != null)
+        {
+            var done = new ManualResetEventSlim();
+            Threading.threading.runTaskInBackground(done.Set);
+            done.Wait(deadline - DateTime.UtcNow);
+        }
+        Thread.Sleep(1);
+        while (DateTime.UtcNow < deadline && pendingField?.GetValue(LBClient.universal) is System.Collections.ICollection p && p.Count > 0)
+            Thread.Sleep(1);
     }
 
     /// <summary>Runs one command; false ends the program.</summary>
@@ -212,7 +231,8 @@ public static class Program
             if (!button.interactable) Console.WriteLine("error: " + path + " is disabled");
             else button.onClick.Invoke();
         }
-        else if (toggle != null) toggle.isOn = !toggle.isOn;
+        // A toggle in a group is only turned on, as a tap does.
+        else if (toggle != null) toggle.isOn = go.GetComponent<RadioToggle>() == null || !toggle.isOn;
         else Console.WriteLine("error: no button or toggle at " + path);
     }
 
@@ -299,6 +319,7 @@ public static class Program
     static void PrintScreen()
     {
         var sb = new StringBuilder();
+        labels.Clear();
         sb.AppendLine("scene: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         foreach (var root in PlayerLoop.Roots.ToList()) Print(root, Segment(root, Children(null)), sb);
         var board = UnityEngine.Object.FindObjectOfType<LudoBoard>();
@@ -310,6 +331,8 @@ public static class Program
         }
         Console.Write(sb.ToString());
     }
+
+    static readonly HashSet<Text> labels = new HashSet<Text>();
 
     static void Print(GameObject go, string path, StringBuilder sb)
     {
@@ -323,11 +346,12 @@ public static class Program
         if (button != null)
         {
             var label = go.GetComponentsInChildren<Text>().FirstOrDefault(t => !string.IsNullOrEmpty(t.text));
+            if (label != null) labels.Add(label);
             sb.AppendLine("button " + path + (label != null ? " \"" + Flat(label.text) + "\"" : "") + (button.interactable ? "" : " (disabled)"));
         }
         if (toggle != null) sb.AppendLine("toggle " + path + (toggle.isOn ? " on" : " off"));
         if (input != null) sb.AppendLine("input " + path + " \"" + Flat(input.text) + "\"");
-        if (text != null && !string.IsNullOrEmpty(text.text) && (go.transform.parent == null || go.transform.parent.GetComponent<Button>() == null))
+        if (text != null && !string.IsNullOrEmpty(text.text) && !labels.Contains(text))
             sb.AppendLine("text " + path + " \"" + Flat(text.text) + "\"");
         if (die != null) sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "die {0} at {1:0.##} {2:0.##}{3}", path, go.transform.position.x, go.transform.position.y, die.animating ? " rolling" : ""));
         if (pawn != null && pawn.team != null)

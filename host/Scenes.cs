@@ -133,6 +133,7 @@ public static class Scenes
     static Toggle AvatarToggleTemplate(string name, Transform parent)
     {
         var t = Tgl(name, parent);
+        t.gameObject.AddComponent<RadioToggle>();
         Make<Image>("ProfilePicture", UI("ImageMask", P(t)).transform);
         return t;
     }
@@ -143,18 +144,14 @@ public static class Scenes
         Radio(counts.Select(n => Tgl("Players" + n, content, n == ui.players)).ToArray(), i => ui.setPlayerCount(counts[i]));
     }
 
-    /// <summary>Toggles of which one is on (a ToggleGroup): turning one on turns the others off and reports its index.</summary>
+    /// <summary>Sibling toggles of which one is on (a ToggleGroup); turning one on reports its index.</summary>
     static void Radio(Toggle[] group, System.Action<int> onSelect)
     {
         for (int i = 0; i < group.Length; i++)
         {
             int index = i;
-            group[i].onValueChanged.AddListener(on =>
-            {
-                if (!on) return;
-                foreach (var other in group) if (other != group[index]) other.isOn = false;
-                if (onSelect != null) onSelect(index);
-            });
+            if (onSelect != null) group[i].onValueChanged.AddListener(on => { if (on) onSelect(index); });
+            group[i].gameObject.AddComponent<RadioToggle>();
         }
     }
 
@@ -419,11 +416,12 @@ public static class Scenes
         var modes = UI("GameModes", ct).transform;
         main.onlinePlayersUI = new Text[4];
         string[] modeNames = { "LocalMultiplayer", "OnlineMultiplayer", "Computer", "OnlineFriends" };
+        string[] modeLabels = { "LOCAL MULTIPLAYER", "ONLINE", "VS COMPUTER", "PLAY WITH FRIENDS" };
         System.Func<string, UIAnimator> panel = n => ct.Find(n).GetComponent<UIAnimator>();
         var opens = new System.Action[] {
             () => main.openLocalMultiplayerPanel(panel("LocalMultiplayer")), () => main.openOnlinePanel(panel("OnlineMultiplayer")),
             () => main.openComputerPanel(panel("Computer")), () => main.openOnlinePanel(panel("OnlineFriends")) };
-        for (int i = 0; i < 4; i++) main.onlinePlayersUI[i] = Txt("Players", Btn(modeNames[i] + "Button", modes, modeNames[i].ToUpper(), opens[i]).transform);
+        for (int i = 0; i < 4; i++) main.onlinePlayersUI[i] = Txt("Players", Btn(modeNames[i] + "Button", modes, modeLabels[i], opens[i]).transform);
 
         var bottom = UI("BottomButtons", ct).transform;
         Btn("SettingsButton", bottom, "SETTINGS", () => { settings.SettingsOn(); main.openSettingPanel(panel("SettingsPanel")); });
@@ -811,5 +809,26 @@ public class ButtonCall : MonoBehaviour
     {
         GetComponent<Button>().onClick.AddListener(() =>
             target.GetType().GetMethod(method, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, System.Type.EmptyTypes, null).Invoke(target, null));
+    }
+}
+
+/// <summary>
+/// Stand-in for a ToggleGroup (none in the engine stand-in): turning this toggle on turns its
+/// sibling toggles off, so one of them is on.
+/// </summary>
+public class RadioToggle : MonoBehaviour
+{
+    void Awake()
+    {
+        var toggle = GetComponent<Toggle>();
+        toggle.onValueChanged.AddListener(on =>
+        {
+            if (!on || transform.parent == null) return;
+            foreach (Transform sibling in transform.parent)
+            {
+                var other = sibling.GetComponent<Toggle>();
+                if (other != null && other != toggle) other.isOn = false;
+            }
+        });
     }
 }

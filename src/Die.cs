@@ -113,9 +113,8 @@ public class Die : MonoBehaviour {
 		}
 		transform.Rotate(new Vector3(speed * Time.deltaTime, speed * Time.deltaTime, 0));
 
-		// Also runs after phase 2, but phase 2 is never downgraded because the value set is 1 only
-		// while phase is below 2.
-		if (timeSinceAnimation >= animationTime) {
+		// Phase 2 is never downgraded: the value 1 is set only while phase is below 2.
+		if (animPhase < 2 && timeSinceAnimation >= animationTime) {
 			animPhase = 1;
 		}
 

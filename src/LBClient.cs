@@ -76,6 +76,7 @@ public class LBClient
     };
     // Sent without an answer to wait for.
     static readonly HashSet<string> noReply = new HashSet<string> { "update_pp", "update_usage", "challenge_reject" };
+    static readonly HashSet<string> withFriends = new HashSet<string> { "register", "check_registration", "info_request", "connect_fb", "buddies" };
 
     class Pending
     {
@@ -284,6 +285,9 @@ public class LBClient
         }
 
         JObject json = parameters == null ? new JObject() : JObject.FromObject(parameters);
+        // The server learns the player's social friends (for its playing_fb lists) from the client.
+        if (withFriends.Contains(function) && BuddiesUI.fbFriendList.Count > 0)
+            json["fb_friends"] = new JArray(new List<string>(BuddiesUI.fbFriendList.Keys));
         if (!writeLine(function, json))
         {
             if (p != null)

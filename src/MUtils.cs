@@ -48,9 +48,8 @@ public static class MUtils {
 
 	/// <summary>
 	/// Sets the main camera's viewport: the safe area when safeAreaOnly, else the whole screen.
-	/// canvasUnitsPerWorldUnit (canvas height over the camera's orthographic size) is how the
-	/// menu's canvas maps to the camera; the viewport keeps it because the canvas follows the
-	/// screen's height.
+	/// canvasUnitsPerWorldUnit (the menu's canvas height over the camera's orthographic size) is
+	/// not needed for that: with no renderer here the canvas is not redrawn to the viewport.
 	/// </summary>
 	public static void setCameraRect(bool safeAreaOnly, float canvasUnitsPerWorldUnit) {
 		Camera camera = Camera.main;

@@ -126,8 +126,6 @@ namespace UnityEngine
             else PlayerLoop.Deactivated(this, true);
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
@@ -180,14 +178,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
-
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            var all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default;
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
@@ -204,16 +194,6 @@ namespace UnityEngine
             if (!includeInactive && !go.activeInHierarchy) return;
             foreach (var c in go.m_Components) if (!c.m_Destroyed && c is T x) list.Add(x);
             foreach (var ch in t.m_Children) Collect(ch, includeInactive, list);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var t = m_Transform; t != null; t = t.m_Parent)
-            {
-                var c = t.m_GameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
         }
 
         /// <summary>Calls the named method on every MonoBehaviour of this object, as Unity's SendMessage.</summary>
@@ -259,14 +239,10 @@ namespace UnityEngine
         public override string name { get => m_GameObject.name; set => m_GameObject.name = value; }
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
 
-        public bool CompareTag(string t) => m_GameObject.tag == t;
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
-        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
         public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
     }
 
@@ -310,11 +286,6 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in m_Coroutines.ToArray()) if (co.m_Routine == routine) co.Stop();
-        }
         public void StopAllCoroutines() { foreach (var co in m_Coroutines.ToArray()) co.Stop(); }
     }
 
@@ -392,8 +363,6 @@ namespace UnityEngine
         internal Vector3 m_LocalScale = Vector3.one;
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
-
-        public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
 
         public int childCount => m_Children.Count;
 
@@ -489,7 +458,6 @@ namespace UnityEngine
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -617,15 +585,13 @@ namespace UnityEngine
         public static float time => (float)s_Time;
         public static float deltaTime => s_DeltaTime;
         public static float unscaledTime => (float)s_UnscaledTime;
-        public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Math.Max(0f, value); }
-        public static int frameCount => PlayerLoop.FrameCount;
     }
 
     public static class Debug
     {
         static void Write(string prefix, object message) =>
-            PlayerLoop.LogWriter?.WriteLine(prefix + (message == null ? "Null" : message.ToString()));
+            (PlayerLoop.LogWriter ?? Console.Out).WriteLine(prefix + (message == null ? "Null" : message.ToString()));
 
         public static void Log(object message) => Write("", message);
         public static void LogWarning(object message) => Write("Warning: ", message);
@@ -683,8 +649,8 @@ namespace UnityEngine
         public static readonly List<string> PlayedClips = new List<string>();
         /// <summary>Exceptions thrown by scripts (logged and swallowed, as Unity does).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
-        /// <summary>Where Debug.Log writes (standard output; null silences it).</summary>
-        public static TextWriter LogWriter { get; set; } = Console.Out;
+        /// <summary>Where Debug.Log writes; null (the default) is the current standard output, TextWriter.Null silences it.</summary>
+        public static TextWriter LogWriter { get; set; }
 
         /// <summary>Live root objects (scene and DontDestroyOnLoad) in creation order.</summary>
         public static IEnumerable<GameObject> Roots =>

@@ -12,18 +12,13 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Backspace = 8,
-        Return = 13,
         Escape = 27,
-        Space = 32,
-        Mouse0 = 323,
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public TouchPhase phase { get; set; }
     }
@@ -32,10 +27,8 @@ namespace UnityEngine
     public static class Input
     {
         public static Touch[] touches => (Touch[])PlayerLoop.s_Touches.Clone();
-        public static int touchCount => PlayerLoop.s_Touches.Length;
         public static Vector3 mousePosition => PlayerLoop.s_MousePosition;
         public static bool GetButtonDown(string buttonName) => buttonName == "Fire1" && PlayerLoop.s_Click;
-        public static bool GetMouseButtonDown(int button) => button == 0 && PlayerLoop.s_Click;
         public static bool GetKeyDown(KeyCode key) => PlayerLoop.s_Keys.Contains(key);
     }
 
@@ -135,12 +128,8 @@ namespace UnityEngine
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public Rect rect { get => m_Rect; set => m_Rect = value; }
-        public float aspect => Screen.width * m_Rect.width / (Screen.height * m_Rect.height);
 
-        public Ray ScreenPointToRay(Vector3 pos) => new Ray(new Vector3(pos.x, pos.y, transform.position.z), Vector3.forward);
-        public Vector3 ScreenToWorldPoint(Vector3 pos) => new Vector3(pos.x, pos.y, transform.position.z + pos.z);
-        public Vector3 WorldToScreenPoint(Vector3 pos) => new Vector3(pos.x, pos.y, pos.z - transform.position.z);
-    }
+        public Ray ScreenPointToRay(Vector3 pos) => new Ray(new Vector3(pos.x, pos.y, transform.position.z), Vector3.forward);    }
 
     public struct RaycastHit
     {
@@ -246,12 +235,8 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [SerializeField] bool m_Enabled = true;
         [SerializeField] Material m_Material;
         bool m_OwnsMaterial;
-
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public Material sharedMaterial { get => m_Material; set { m_Material = value; m_OwnsMaterial = false; } }
 
         /// <summary>This renderer's own material: copied from the shared one on first use, as in Unity.</summary>
         public Material material
@@ -301,10 +286,8 @@ namespace UnityEngine
     public sealed class TextMesh : Component
     {
         [SerializeField] string m_Text = "";
-        [SerializeField] Color m_Color = Color.white;
 
         public string text { get => m_Text; set => m_Text = value; }
-        public Color color { get => m_Color; set => m_Color = value; }
     }
 
     public sealed class Texture2D : Object
@@ -339,16 +322,12 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         [SerializeField] AudioClip m_Clip;
-        [SerializeField] float m_Volume = 1f;
         [SerializeField] bool m_Loop;
-        [SerializeField] bool m_Mute;
         bool m_Playing;
         float m_StartedAt;
 
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
-        public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public bool loop { get => m_Loop; set => m_Loop = value; }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
 
         public bool isPlaying =>
             m_Playing && m_Clip != null && (m_Loop || Time.unscaledTime - m_StartedAt < m_Clip.length);

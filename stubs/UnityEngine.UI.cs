@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine API: the uGUI controls (UnityEngine.UI) and the event-system types
-// (UnityEngine.EventSystems) the scripts use. No pixels: the controls keep their values and raise
+// (UnityEngine.EventSystems, imported but unused). No pixels: the controls keep their values and raise
 // their events as Unity does.
 using System;
 using System.Text.RegularExpressions;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -15,12 +14,11 @@ namespace UnityEngine.UI
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] Material m_Material;
 
-        public static Material defaultGraphicMaterial => s_DefaultMaterial ??= new Material { name = "Default UI Material" };
+        static Material defaultGraphicMaterial => s_DefaultMaterial ??= new Material { name = "Default UI Material" };
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         /// <summary>The assigned material, or the default UI material when none (null resets it).</summary>
         public virtual Material material { get => m_Material != null ? m_Material : defaultGraphicMaterial; set => m_Material = value; }
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Image : Graphic
@@ -63,20 +61,14 @@ namespace UnityEngine.UI
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        /// <summary>A press: onClick runs when the button is active, enabled and interactable.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (isActiveAndEnabled && interactable) onClick.Invoke();
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool> { }
 
@@ -94,12 +86,6 @@ namespace UnityEngine.UI
                 m_IsOn = value;
                 onValueChanged.Invoke(value);
             }
-        }
-
-        /// <summary>A press flips isOn when the toggle is active, enabled and interactable.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (isActiveAndEnabled && interactable) isOn = !isOn;
         }
     }
 
@@ -123,9 +109,8 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-        public bool isFocused { get; private set; }
-
-        public void ActivateInputField() { if (isActiveAndEnabled) isFocused = true; }
+        /// <summary>Would focus the field for typing; nothing to focus here.</summary>
+        public void ActivateInputField() { }
     }
 
     public abstract class LayoutGroup : MonoBehaviour
@@ -138,32 +123,9 @@ namespace UnityEngine.UI
     public class HorizontalLayoutGroup : LayoutGroup { }
 }
 
+// The scripts import UnityEngine.EventSystems but use none of its types; an empty namespace would
+// not be visible from another assembly, so it holds the base handler interface.
 namespace UnityEngine.EventSystems
 {
     public interface IEventSystemHandler { }
-
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
-    public class EventSystem : MonoBehaviour
-    {
-        public static EventSystem current { get; set; }
-
-        void OnEnable() { if (current == null) current = this; }
-        void OnDisable() { if (current == this) current = null; }
-    }
-
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public Vector2 position { get; set; }
-    }
 }
