@@ -18,8 +18,10 @@ public static class Program
     const float frameTime = 1f / 30f;
     const int framesAfterCommand = 5;
 
-    static bool fast;
-    static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
+    /// <summary>--fast: frames as quick as the server answers, not paced to the clock (tests may set it).</summary>
+    public static bool fast;
+    static readonly Dictionary<string, Type> componentTypes = typeof(MainUI).Assembly.GetTypes().Concat(typeof(Text).Assembly.GetTypes())
+        .Where(t => typeof(Component).IsAssignableFrom(t)).GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
 
     public static int Main(string[] args)
     {
@@ -37,9 +39,6 @@ public static class Program
                 default: Console.Error.WriteLine("usage: host [--data DIR] [--fast] [--autopilot] [--seed N]"); return 2;
             }
         }
-
-        foreach (var t in typeof(MainUI).Assembly.GetTypes().Concat(typeof(Text).Assembly.GetTypes()))
-            if (typeof(Component).IsAssignableFrom(t) && !componentTypes.ContainsKey(t.Name)) componentTypes[t.Name] = t;
 
         PlayerLoop.DataPath = System.IO.Path.GetFullPath(data);
         System.IO.Directory.CreateDirectory(PlayerLoop.DataPath);
@@ -127,7 +126,7 @@ public static class Program
     }
 
     /// <summary>Runs one command; false ends the program.</summary>
-    static bool Run(string line)
+    public static bool Run(string line)
     {
         string[] parts = line.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
         string rest = parts.Length > 1 ? parts[1].Trim() : "";
@@ -164,7 +163,7 @@ public static class Program
                 Call(rest);
                 return true;
             case "screen":
-                PrintScreen();
+                Console.Write(ScreenText());
                 return true;
             default:
                 Console.WriteLine("error: unknown command " + parts[0] + " (call, click, type, tap, key escape, wait, screen, quit)");
@@ -316,7 +315,8 @@ public static class Program
 
     // ---- screen ----
 
-    static void PrintScreen()
+    /// <summary>What `screen` prints: the active texts, buttons, toggles, input fields, the die and the pawns.</summary>
+    public static string ScreenText()
     {
         var sb = new StringBuilder();
         labels.Clear();
@@ -329,7 +329,7 @@ public static class Program
             sb.AppendLine("turn: team " + board.current + (team.currentNum > 0 ? " rolled " + team.currentNum : "")
                 + (board.isWaitingForTeamForMove() ? ", waiting for a pawn" : "") + (board.gameEnded ? ", game ended" : ""));
         }
-        Console.Write(sb.ToString());
+        return sb.ToString();
     }
 
     static readonly HashSet<Text> labels = new HashSet<Text>();

@@ -677,7 +677,9 @@ public static class Scenes
         var iaps = canvas.AddComponent<IAPs>();
 
         // Top: seats 1 and 2 ("Panel B") and "Buttons", where the die goes on their turns.
+        // The panels have no size, so placeUI's moves by half their height leave the die's places be.
         var top = UI("TopPanel", ct).transform;
+        ((RectTransform)top).sizeDelta = Vector2.zero;
         UI("Panel B", top);
         var buttons = UI("Buttons", top).transform;
         buttons.localPosition = new Vector3(0, 9.5f, 0);
@@ -688,6 +690,7 @@ public static class Scenes
 
         // Bottom: seat 0's PlayerUI (UI_0, cloned for the others), the die's place and the arrow.
         var bottom = UI("BottomPanel", ct).transform;
+        ((RectTransform)bottom).sizeDelta = Vector2.zero;
         PlayerUIFor(UI("Panel A", bottom).transform);
         UI("Panel B", bottom);
         UI("DicePosition", bottom).transform.localPosition = new Vector3(0, -9.5f, 0);
