@@ -91,20 +91,7 @@ public class Utils {
 	}
 
 	public static void sendFBInvite() {
-		if (!FB.IsInitialized) {
-			Debug.Log("FB invite: Facebook is not initialized");
-			return;
-		}
-		FB.AppRequest(
-			"Hey! Come and play this awesome game!",
-			null,
-			null,
-			null,
-			null,
-			"",
-			"Ludo One",
-			result => Debug.Log(string.IsNullOrEmpty(result.Error) ? "FB invite sent" : "FB invite failed: " + result.Error)
-		);
+		UnityEngine.Object.FindObjectOfType<LoginUI>().FacebookGameRequest();
 	}
 
 	/// <summary>
