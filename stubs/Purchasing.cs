@@ -1,7 +1,7 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): the in-app billing store. No store is reachable
 // and nothing is paid here. Initialize lists the configured products (in the order they were added;
 // no receipts, price "$0.00") and reports them through OnInitialized. Every purchase is declined:
-// OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled). Only a test may set
+// OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined). Only a test may set
 // StandardPurchasingModule.TestPurchasesSucceed = true, and then a purchase reaches ProcessPurchase
 // with a receipt {"Store":"StandIn","TransactionID":"standin.<n>","Payload":"<product id>"}.
 using System;
@@ -297,7 +297,7 @@ namespace UnityEngine.Purchasing
 				return;
 			}
 			if (!StandardPurchasingModule.TestPurchasesSucceed) {
-				listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled);
+				listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
 				return;
 			}
 			if (pending.Contains(product)) {
