@@ -231,7 +231,7 @@ public static class Program
             else button.onClick.Invoke();
         }
         // A toggle in a group is only turned on, as a tap does.
-        else if (toggle != null) toggle.isOn = go.GetComponent<RadioToggle>() == null || !toggle.isOn;
+        else if (toggle != null) toggle.isOn = go.GetComponent<RadioToggle>() != null || !toggle.isOn;
         else Console.WriteLine("error: no button or toggle at " + path);
     }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// A modal alert with a title, a message and a row of buttons; a button runs its action (a null
@@ -57,6 +58,8 @@ public class AlertPopup : MonoBehaviour {
 		popupObject.transform.SetAsLastSibling();
 		AlertPopup popup = popupObject.GetComponent<AlertPopup>();
 		popup.set(title, message, buttons, actions, vertical);
+		// A menu popup, as UIAnimator.open makes one: the back key does not stack another on it.
+		if (SceneManager.GetActiveScene().name == "menu") MainUI.popupActive = true;
 		return popup;
 	}
 
@@ -97,6 +100,7 @@ public class AlertPopup : MonoBehaviour {
 	void pressed(int index) {
 		if (closed) return;
 		closed = true;
+		if (SceneManager.GetActiveScene().name == "menu") MainUI.popupActive = false;
 		if (SoundManager.manager != null) SoundManager.manager.playButtonClickSfx();
 		gameObject.SetActive(false);
 		Destroy(gameObject);
