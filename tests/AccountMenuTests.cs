@@ -138,7 +138,7 @@ public class AccountMenuTests
 	[Fact]
 	public void SettingsKeepTheSoundChoicesOpenTheUrlsAndLogOut()
 	{
-		Harness.Boot();
+		string dir = Harness.Boot();
 		Harness.Register(Harness.UniqueName("set"));
 		Harness.Run("click Canvas/BottomButtons/SettingsButton");
 		Assert.True(SoundManager.manager.musicSound.isPlaying);
@@ -150,6 +150,13 @@ public class AccountMenuTests
 		PlayerLoop.PlayedClips.Clear();
 		SoundManager.manager.playButtonClickSfx();
 		Assert.Empty(PlayerLoop.PlayedClips);
+
+		PlayerLoop.Quit();
+		Harness.Boot(dir);
+		Harness.Until(() => PlayerInfo.myInfo != null);
+		Assert.False(SoundManager.manager.musicSound.isPlaying);
+		Assert.False(Program.Find("Canvas/SettingsPanel/MusicToggle").GetComponent<Toggle>().isOn);
+		Harness.Run("click Canvas/BottomButtons/SettingsButton");
 		Harness.Run("click Canvas/SettingsPanel/MusicToggle");
 		Assert.Equal(1, Utils.prefs.get<int>("Music", 0));
 		Assert.True(SoundManager.manager.musicSound.isPlaying);
