@@ -57,7 +57,7 @@ public class ChallengeMultiplayerUI : OnlineMultiplayerUI
         {
             // No room id means this player issues the challenge, creating a room aimed at
             // challengedUUID.
-            LudoGame.currentGame.createRoom(false, betTier, challengedUUID);
+            LudoGame.currentGame.createRoom(true, betTier, challengedUUID);
         }
     }
 }

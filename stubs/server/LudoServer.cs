@@ -550,7 +550,6 @@ namespace LudoServerStub
 
         void CreateRoom(Player p, JObject ps)
         {
-            if (ps["challengedUUID"] != null) { Challenge(p, ps); return; }
             int tier = (int?)ps["bettier"] ?? 0;
             if (!CanEnter(p, "create_room", tier, 1)) return;
             Join(NewRoom("friends", tier, 4), p);
