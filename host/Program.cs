@@ -256,6 +256,7 @@ public static class Program
         if (target == null) { Console.WriteLine("error: no live " + typeName); return; }
 
         string argLine = parts.Length > 2 ? parts[2] : "";
+        if (argLine == "" && Scenes.boundCalls.TryGetValue(typeName + " " + parts[1], out var bound)) { bound(); return; }
         var words = argLine.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         var methods = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
             .Where(m => m.Name == parts[1]).ToList();

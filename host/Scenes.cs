@@ -14,6 +14,9 @@ public static class Scenes
     const float animTime = 0.1f;   // every UIAnimator's duration, seconds
     const int avatarCount = 10;    // the last two are the computer players'
 
+    /// <summary>The scene's own argument for a method a button passes one to ("MainUI openComputerPanel"), for `call` without one.</summary>
+    public static readonly Dictionary<string, System.Action> boundCalls = new Dictionary<string, System.Action>();
+
     static Sprite[] avatars;
     static GameObject pawn, hnEffect, immunityEffect, nativeAd, alertPopup, infoDisplay, leaderRow, rankRow;
     static BuddyUI buddyRow;
@@ -421,6 +424,8 @@ public static class Scenes
         var opens = new System.Action[] {
             () => main.openLocalMultiplayerPanel(panel("LocalMultiplayer")), () => main.openOnlinePanel(panel("OnlineMultiplayer")),
             () => main.openComputerPanel(panel("Computer")), () => main.openOnlinePanel(panel("OnlineFriends")) };
+        boundCalls["MainUI openLocalMultiplayerPanel"] = opens[0];
+        boundCalls["MainUI openComputerPanel"] = opens[2];
         for (int i = 0; i < 4; i++) main.onlinePlayersUI[i] = Txt("Players", Btn(modeNames[i] + "Button", modes, modeLabels[i], opens[i]).transform);
 
         var bottom = UI("BottomButtons", ct).transform;
