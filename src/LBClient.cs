@@ -288,7 +288,7 @@ public class LBClient
         // The server learns the player's social friends (for its playing_fb lists) from the client.
         if (withFriends.Contains(function) && BuddiesUI.fbFriendList.Count > 0)
             json["fb_friends"] = new JArray(new List<string>(BuddiesUI.fbFriendList.Keys));
-        if (!writeLine(function, json))
+        if (!writeLine(function, json, p))
         {
             if (p != null)
             {
@@ -298,7 +298,7 @@ public class LBClient
         }
     }
 
-    bool writeLine(string function, JObject parameters)
+    bool writeLine(string function, JObject parameters, Pending sent = null)
     {
         JObject message = new JObject { ["function"] = function, ["params"] = parameters };
         string line = message.ToString(Formatting.None);
@@ -323,6 +323,7 @@ public class LBClient
         catch (Exception e)
         {
             Debug.Log("LBClient: send failed: " + e.Message);
+            lock (sync) pending.Remove(sent);     // its handler gets SendError, not also ConnectFailed
             connectionLost(gen);
             return false;
         }

@@ -41,6 +41,7 @@ namespace LudoServerStub
         public TcpClient tcp;
         public StreamWriter writer;
         public Player player;
+        public long usage;   // offline coins sent before this connection's auth (LBClient.requestInfo sends them first)
 
         public void Send(string function, Result result, JObject ps)
         {
@@ -211,6 +212,7 @@ namespace LudoServerStub
                 case "info_request": InfoRequest(c, ps); return;
             }
             var p = c.player;
+            if (p == null && fn == "update_usage") { c.usage += Math.Max(0, (long?)ps["coins"] ?? 0); return; }
             if (p == null) { c.Send(ps["room_function"] != null ? "room" : fn, Result.BadAuth, null); return; }
             if (ps["fb_friends"] is JArray friends) p.fbFriends = friends.Select(t => (string)t).ToList();
             switch (fn)
@@ -279,6 +281,8 @@ namespace LudoServerStub
             if (p.conn != null && p.conn != c) p.conn.player = null;
             p.conn = c;
             c.player = p;
+            p.coins += c.usage;
+            c.usage = 0;
             if (ps["fb_friends"] is JArray friends) p.fbFriends = friends.Select(t => (string)t).ToList();
         }
 
