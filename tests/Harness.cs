@@ -76,9 +76,10 @@ public static class Harness
 
 	public static void Frames(int count) => Program.Frames(count);
 
-	/// <summary>Steps frames until the condition holds, or fails after the given game seconds.</summary>
+	/// <summary>Steps frames until the condition holds, or fails once the given seconds have passed in game time and on the clock (the server's timers run on the clock).</summary>
 	public static void Until(Func<bool> condition, float seconds = 10, string what = null) {
-		for (int i = 0; i < seconds * 30; i++) {
+		var deadline = DateTime.UtcNow.AddSeconds(seconds);
+		for (int i = 0; i < seconds * 30 || DateTime.UtcNow < deadline; i++) {
 			if (condition()) return;
 			Frames(1);
 			Thread.Sleep(1);
