@@ -12,15 +12,11 @@ namespace AudienceNetwork
 {
 	public enum AdSize
 	{
-		BANNER_HEIGHT_50,
-		BANNER_HEIGHT_90,
-		RECTANGLE_HEIGHT_250
+		BANNER_HEIGHT_50
 	}
 
 	public enum AdPosition
 	{
-		CUSTOM,
-		TOP,
 		BOTTOM
 	}
 
@@ -50,7 +46,7 @@ namespace AudienceNetwork
 
 		protected static void register(GameObject gameObject)
 		{
-			if (gameObject != null) gameObject.AddComponent<AdHandler>();
+			gameObject.AddComponent<AdHandler>();
 		}
 
 		/// <summary>Loads at once; false when disposed.</summary>
@@ -74,7 +70,6 @@ namespace AudienceNetwork
 		public Action InterstitialAdDidLoad;
 		public Action<string> InterstitialAdDidFailWithError;
 		public Action InterstitialAdWillLogImpression;
-		public Action InterstitialAdDidClick;
 		public Action InterstitialAdDidClose;
 
 		public InterstitialAd(string placementId) : base(placementId)
@@ -145,17 +140,11 @@ namespace AudienceNetwork
 		public Action AdViewDidLoad;
 		public Action<string> AdViewDidFailWithError;
 		public Action AdViewWillLogImpression;
-		public Action AdViewDidClick;
 
-		public AdSize Size { get; private set; }
-		/// <summary>Where the banner was last placed: a position, or CUSTOM at CustomY (off screen when negative).</summary>
-		public AdPosition Position { get; private set; }
-		public double CustomY { get; private set; }
 		public bool IsShown { get; private set; }
 
 		public AdView(string placementId, AdSize size) : base(placementId)
 		{
-			Size = size;
 		}
 
 		public void Register(GameObject gameObject)
@@ -171,8 +160,6 @@ namespace AudienceNetwork
 		public bool Show(AdPosition position)
 		{
 			if (!IsValid()) return false;
-			Position = position;
-			CustomY = 0;
 			IsShown = true;
 			logImpression();
 			return true;
@@ -182,8 +169,6 @@ namespace AudienceNetwork
 		public bool Show(double y)
 		{
 			if (!IsValid()) return false;
-			Position = AdPosition.CUSTOM;
-			CustomY = y;
 			IsShown = y >= 0;
 			if (IsShown) logImpression();
 			return true;
@@ -208,17 +193,13 @@ namespace AudienceNetwork
 		public Action NativeAdDidDownloadMedia;
 		public Action<string> NativeAdDidFailWithError;
 		public Action NativeAdWillLogImpression;
-		public Action NativeAdDidClick;
 
 		// The ad's content. No ad service answers here, so it is the stand-in's own text.
-		public string Title { get; private set; }
 		public string AdvertiserName { get; private set; }
 		public string SocialContext { get; private set; }
 		public string Body { get; private set; }
 		public string SponsoredTranslation { get; private set; }
 		public string CallToAction { get; private set; }
-
-		public GameObject RegisteredGameObject { get; private set; }
 
 		public NativeAd(string placementId) : base(placementId)
 		{
@@ -226,14 +207,12 @@ namespace AudienceNetwork
 
 		public void RegisterGameObject(GameObject gameObject)
 		{
-			RegisteredGameObject = gameObject;
 			register(gameObject);
 		}
 
 		public void LoadAd()
 		{
 			if (IsDisposed) return;
-			Title = "Test ad";
 			AdvertiserName = "Audience Network stand-in";
 			SocialContext = "";
 			Body = "Placement " + PlacementId;
@@ -254,11 +233,9 @@ namespace AudienceNetwork
 	/// <summary>The AdChoices badge of a native ad.</summary>
 	public class AdChoices : MonoBehaviour
 	{
-		public NativeAd nativeAd;
-
+		/// <summary>Would show the ad's AdChoices icon; nothing is drawn here.</summary>
 		public void SetAd(NativeAd nativeAd)
 		{
-			this.nativeAd = nativeAd;
 		}
 	}
 }

@@ -1,8 +1,8 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): sign-in, the Graph API and app requests.
 // No Facebook service is reachable here. Login signs in the user the test hooks name (FB.TestUserId,
 // FB.TestUserName) with the token "fbtoken:<id>", which the server stand-in accepts and maps to the
-// social id <id>. Graph calls answer from what the stand-in holds: the user, FB.TestFriends and
-// picture urls "fb://picture/<id>". Callbacks run at once, on the caller's thread.
+// social id <id>. Graph calls about "me" answer from what the stand-in holds: the user and
+// FB.TestFriends. Callbacks run at once, on the caller's thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,9 +18,7 @@ namespace Facebook.Unity
 
 	public enum HttpMethod
 	{
-		GET,
-		POST,
-		DELETE
+		POST
 	}
 
 	public interface IResult
@@ -42,8 +40,6 @@ namespace Facebook.Unity
 
 	public interface IAppRequestResult : IResult
 	{
-		string RequestID { get; }
-		IEnumerable<string> To { get; }
 	}
 
 	public class AccessToken
@@ -53,14 +49,12 @@ namespace Facebook.Unity
 		public string TokenString { get; private set; }
 		public string UserId { get; private set; }
 		public DateTime ExpirationTime { get; private set; }
-		public IEnumerable<string> Permissions { get; private set; }
 
-		public AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions)
+		public AccessToken(string tokenString, string userId, DateTime expirationTime)
 		{
 			TokenString = tokenString;
 			UserId = userId;
 			ExpirationTime = expirationTime;
-			Permissions = permissions;
 		}
 	}
 
@@ -71,8 +65,6 @@ namespace Facebook.Unity
 		public string RawResult { get; set; }
 		public bool Cancelled { get; set; }
 		public AccessToken AccessToken { get; set; }
-		public string RequestID { get; set; }
-		public IEnumerable<string> To { get; set; }
 
 		public static Result ok(Dictionary<string, object> dict)
 		{
@@ -92,9 +84,6 @@ namespace Facebook.Unity
 	public class SentAppRequest
 	{
 		public string requestId;
-		public string message;
-		public string title;
-		public string data;
 		public List<string> to;
 	}
 
@@ -141,19 +130,9 @@ namespace Facebook.Unity
 		{
 			requireInit();
 			string userId = TestUserId;
-			var perms = permissions == null ? new List<string>() : permissions.ToList();
-			var token = new AccessToken("fbtoken:" + userId, userId, DateTime.UtcNow.AddDays(60), perms);
+			var token = new AccessToken("fbtoken:" + userId, userId, DateTime.UtcNow.AddDays(60));
 			AccessToken.CurrentAccessToken = token;
-
-			var dict = new Dictionary<string, object> {
-				{ "access_token", token.TokenString },
-				{ "user_id", token.UserId },
-				{ "permissions", perms },
-				{ "expiration_timestamp", new DateTimeOffset(token.ExpirationTime).ToUnixTimeSeconds().ToString() }
-			};
-			Result result = Result.ok(dict);
-			result.AccessToken = token;
-			if (callback != null) callback(result);
+			if (callback != null) callback(new Result { AccessToken = token });
 		}
 
 		public static void LogOut()
@@ -162,14 +141,11 @@ namespace Facebook.Unity
 			AccessToken.CurrentAccessToken = null;
 		}
 
-		/// <summary>
-		/// Graph API reads: "me" or a known user's id, with ?fields=id,name,picture,friends (id and name when
-		/// no fields are asked), and the edges "me/friends" and "me/picture".
-		/// </summary>
+		/// <summary>Graph API reads of "me", with ?fields=id,name,friends (id and name when no fields are asked).</summary>
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
 			requireInit();
-			Result result = graph(query, method);
+			Result result = graph(query);
 			if (callback != null) callback(result);
 		}
 
@@ -185,15 +161,10 @@ namespace Facebook.Unity
 			else {
 				var sent = new SentAppRequest {
 					requestId = "request_" + (TestSentRequests.Count + 1),
-					message = message,
-					title = title,
-					data = data,
 					to = to == null ? new List<string>() : to.ToList()
 				};
 				TestSentRequests.Add(sent);
 				result = Result.ok(new Dictionary<string, object> { { "request", sent.requestId }, { "to", sent.to } });
-				result.RequestID = sent.requestId;
-				result.To = sent.to;
 			}
 			if (callback != null) callback(result);
 		}
@@ -203,43 +174,26 @@ namespace Facebook.Unity
 			if (!IsInitialized) throw new InvalidOperationException("FB.Init() has not been called.");
 		}
 
-		static Result graph(string query, HttpMethod method)
+		static Result graph(string query)
 		{
 			if (!IsLoggedIn) return Result.error("An active access token must be used to query information about the current user.");
-			if (method == HttpMethod.DELETE) return Result.error("(#3) Application does not have the capability to make this API call.");
 
-			string path = query ?? "";
+			string path = query;
 			string queryString = "";
 			int q = path.IndexOf('?');
 			if (q >= 0) {
 				queryString = path.Substring(q + 1);
 				path = path.Substring(0, q);
 			}
-			string[] parts = path.Trim('/').Split('/', StringSplitOptions.RemoveEmptyEntries);
-			if (parts.Length == 0 || parts.Length > 2) return Result.error("Unsupported get request.");
+			if (path.Trim('/') != "me") return Result.error("Unsupported get request.");
 
 			string me = AccessToken.CurrentAccessToken.UserId;
-			string userId = parts[0] == "me" ? me : parts[0];
-			string name = nameOf(userId, me);
-			if (name == null) return Result.error("Unsupported get request. Object with ID '" + parts[0] + "' does not exist.");
 
 			List<string> fields = null;
 			foreach (string pair in queryString.Split('&', StringSplitOptions.RemoveEmptyEntries)) {
 				string[] kv = pair.Split('=', 2);
 				if (kv[0] == "fields" && kv.Length == 2) {
 					fields = Uri.UnescapeDataString(kv[1]).Split(',', StringSplitOptions.RemoveEmptyEntries).Select(f => f.Trim()).ToList();
-				}
-			}
-
-			if (parts.Length == 2) {
-				switch (parts[1]) {
-				case "friends":
-					if (userId != me) return Result.error("(#100) Tried accessing nonexisting field (friends)");
-					return Result.ok(friendsEdge());
-				case "picture":
-					return Result.ok(pictureEdge(userId));
-				default:
-					return Result.error("(#100) Tried accessing nonexisting field (" + parts[1] + ")");
 				}
 			}
 
@@ -250,13 +204,9 @@ namespace Facebook.Unity
 				case "id":
 					break;
 				case "name":
-					dict["name"] = name;
-					break;
-				case "picture":
-					dict["picture"] = pictureEdge(userId);
+					dict["name"] = me == TestUserId ? TestUserName : me;
 					break;
 				case "friends":
-					if (userId != me) return Result.error("(#100) Tried accessing nonexisting field (friends)");
 					dict["friends"] = friendsEdge();
 					break;
 				default:
@@ -264,17 +214,8 @@ namespace Facebook.Unity
 				}
 			}
 			// The Graph API always answers with the object's id.
-			dict["id"] = userId;
+			dict["id"] = me;
 			return Result.ok(dict);
-		}
-
-		static string nameOf(string userId, string me)
-		{
-			if (userId == me) return userId == TestUserId ? TestUserName : userId;
-			foreach (var friend in TestFriends) {
-				if (friend.id == userId) return friend.name;
-			}
-			return null;
 		}
 
 		static Dictionary<string, object> friendsEdge()
@@ -283,17 +224,7 @@ namespace Facebook.Unity
 			foreach (var friend in TestFriends) {
 				data.Add(new Dictionary<string, object> { { "id", friend.id }, { "name", friend.name } });
 			}
-			return new Dictionary<string, object> {
-				{ "data", data },
-				{ "summary", new Dictionary<string, object> { { "total_count", data.Count } } }
-			};
-		}
-
-		static Dictionary<string, object> pictureEdge(string userId)
-		{
-			return new Dictionary<string, object> {
-				{ "data", new Dictionary<string, object> { { "url", "fb://picture/" + userId }, { "is_silhouette", false } } }
-			};
+			return new Dictionary<string, object> { { "data", data } };
 		}
 	}
 }

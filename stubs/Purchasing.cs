@@ -14,8 +14,7 @@ namespace UnityEngine.Purchasing
 	public enum ProductType
 	{
 		Consumable,
-		NonConsumable,
-		Subscription
+		NonConsumable
 	}
 
 	public enum PurchaseProcessingResult
@@ -28,19 +27,14 @@ namespace UnityEngine.Purchasing
 	{
 		PurchasingUnavailable,
 		ExistingPurchasePending,
-		ProductUnavailable,
-		SignatureInvalid,
 		UserCancelled,
 		PaymentDeclined,
-		DuplicateTransaction,
-		Unknown
+		DuplicateTransaction
 	}
 
 	public enum InitializationFailureReason
 	{
-		PurchasingUnavailable,
-		NoProductsAvailable,
-		AppNotKnown
+		NoProductsAvailable
 	}
 
 	public static class AppleAppStore
@@ -113,18 +107,12 @@ namespace UnityEngine.Purchasing
 	public class ProductMetadata
 	{
 		public string localizedPriceString { get; private set; }
-		public string localizedTitle { get; private set; }
 		public string localizedDescription { get; private set; }
-		public string isoCurrencyCode { get; private set; }
-		public decimal localizedPrice { get; private set; }
 
-		public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal price)
+		public ProductMetadata(string priceString, string description)
 		{
 			localizedPriceString = priceString;
-			localizedTitle = title;
 			localizedDescription = description;
-			isoCurrencyCode = currencyCode;
-			localizedPrice = price;
 		}
 	}
 
@@ -167,11 +155,6 @@ namespace UnityEngine.Purchasing
 		{
 			return products.FirstOrDefault(p => p.definition.id == id);
 		}
-
-		public Product WithStoreSpecificID(string id)
-		{
-			return products.FirstOrDefault(p => p.definition.storeSpecificId == id);
-		}
 	}
 
 	public class ConfigurationBuilder
@@ -185,16 +168,6 @@ namespace UnityEngine.Purchasing
 		public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest)
 		{
 			return new ConfigurationBuilder();
-		}
-
-		public HashSet<ProductDefinition> products
-		{
-			get { return new HashSet<ProductDefinition>(definitions); }
-		}
-
-		public ConfigurationBuilder AddProduct(string id, ProductType type)
-		{
-			return AddProduct(id, type, null);
 		}
 
 		/// <summary>Adding an id again replaces the earlier definition, as a store keeps one product an id.</summary>
@@ -229,7 +202,6 @@ namespace UnityEngine.Purchasing
 	{
 		ProductCollection products { get; }
 		void InitiatePurchase(Product product);
-		void InitiatePurchase(string productId);
 		void ConfirmPendingPurchase(Product product);
 	}
 
@@ -257,7 +229,7 @@ namespace UnityEngine.Purchasing
 				return;
 			}
 			var products = builder.definitions
-				.Select(d => new Product(d, new ProductMetadata("$0.00", d.id, d.id, "USD", 0m)))
+				.Select(d => new Product(d, new ProductMetadata("$0.00", d.id)))
 				.ToArray();
 			var store = new StandInStore(listener, new ProductCollection(products));
 			listener.OnInitialized(store, store);
@@ -279,23 +251,8 @@ namespace UnityEngine.Purchasing
 			this.products = products;
 		}
 
-		public void InitiatePurchase(string productId)
-		{
-			Product product = products.WithID(productId);
-			if (product == null) {
-				listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, productId, ProductType.Consumable),
-					new ProductMetadata("", "", "", "", 0m)) { availableToPurchase = false }, PurchaseFailureReason.ProductUnavailable);
-				return;
-			}
-			InitiatePurchase(product);
-		}
-
 		public void InitiatePurchase(Product product)
 		{
-			if (product == null || !product.availableToPurchase) {
-				listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
-				return;
-			}
 			if (!StandardPurchasingModule.TestPurchasesSucceed) {
 				listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
 				return;
@@ -320,7 +277,7 @@ namespace UnityEngine.Purchasing
 		/// <summary>Finishes a pending purchase; a consumable is used up, so it keeps no receipt.</summary>
 		public void ConfirmPendingPurchase(Product product)
 		{
-			if (product == null || !pending.Remove(product)) return;
+			if (!pending.Remove(product)) return;
 			if (product.definition.type == ProductType.Consumable) product.receipt = null;
 		}
 

@@ -37,7 +37,6 @@ namespace UnityEngine
             return ReferenceEquals(x, y);
         }
         public static bool operator !=(Object x, Object y) => !(x == y);
-        public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name + " (" + GetType().FullName + ")";
@@ -46,15 +45,13 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) => PlayerLoop.MarkDontDestroy(target);
 
         public static T Instantiate<T>(T original) where T : Object =>
-            (T)PlayerLoop.Clone(original, null, false, null, null);
+            (T)PlayerLoop.Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            (T)PlayerLoop.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)PlayerLoop.Clone(original, parent, worldPositionStays, null, null);
+            (T)PlayerLoop.Clone(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)PlayerLoop.Clone(original, null, false, position, rotation);
+            (T)PlayerLoop.Clone(original, null, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)PlayerLoop.Clone(original, parent, false, position, rotation);
+            (T)PlayerLoop.Clone(original, parent, position, rotation);
 
         /// <summary>The first live component of type T on an active object, in creation order.</summary>
         public static T FindObjectOfType<T>() where T : Object
@@ -82,7 +79,6 @@ namespace UnityEngine
         internal bool m_BuiltInScene;
         internal bool m_DontDestroy;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -90,10 +86,6 @@ namespace UnityEngine
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
             PlayerLoop.s_Objects.Add(this);
-        }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform => m_Transform;
@@ -237,12 +229,9 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.m_Transform;
         public override string name { get => m_GameObject.name; set => m_GameObject.name = value; }
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
         public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
     }
 
@@ -273,7 +262,6 @@ namespace UnityEngine
         /// <summary>Runs the routine now up to its first yield, then once a frame after Update.</summary>
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
             if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + (m_GameObject?.name ?? "") + "' is inactive!");
@@ -300,7 +288,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Routine;
         readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Done;
         object m_Wait;
@@ -310,7 +297,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Routine = routine;
             m_Stack.Push(routine);
         }
 
@@ -366,11 +352,7 @@ namespace UnityEngine
 
         public int childCount => m_Children.Count;
 
-        public Transform GetChild(int index)
-        {
-            if (index < 0 || index >= m_Children.Count) throw new ArgumentOutOfRangeException(nameof(index), "Transform child out of bounds");
-            return m_Children[index];
-        }
+        public Transform GetChild(int index) => m_Children[index];
 
         /// <summary>A child by name, or a descendant by "a/b" path; inactive ones included.</summary>
         public Transform Find(string n) => FindPath(this, n.Split('/'), 0);
@@ -398,7 +380,6 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == m_Parent) return;
-            for (var a = p; a != null; a = a.m_Parent) if (a == this) return;
             var go = m_GameObject;
             bool wasLive = go.IsLive, wasActive = go.activeInHierarchy;
             Vector3 pos = position, scale = lossyScale;
@@ -512,7 +493,6 @@ namespace UnityEngine
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
         public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
         public Vector2 offsetMin
         {
@@ -580,12 +560,12 @@ namespace UnityEngine
     public static class Time
     {
         internal static double s_Time, s_UnscaledTime;
-        internal static float s_DeltaTime, s_UnscaledDeltaTime, s_TimeScale = 1f;
+        internal static float s_DeltaTime, s_TimeScale = 1f;
 
         public static float time => (float)s_Time;
         public static float deltaTime => s_DeltaTime;
         public static float unscaledTime => (float)s_UnscaledTime;
-        public static float timeScale { get => s_TimeScale; set => s_TimeScale = Math.Max(0f, value); }
+        public static float timeScale { get => s_TimeScale; set => s_TimeScale = value; }
     }
 
     public static class Debug
@@ -674,9 +654,7 @@ namespace UnityEngine
         /// <summary>One frame: Start, Update, coroutines, then end of frame (destroys, scene load).</summary>
         public static void Step(float deltaTime)
         {
-            if (deltaTime < 0) deltaTime = 0;
             FrameCount++;
-            Time.s_UnscaledDeltaTime = deltaTime;
             Time.s_DeltaTime = deltaTime * Time.s_TimeScale;
             Time.s_Time += Time.s_DeltaTime;
             Time.s_UnscaledTime += deltaTime;
@@ -711,10 +689,10 @@ namespace UnityEngine
             s_Click = false;
         }
 
-        /// <summary>For the next frame: one Began touch there, mousePosition there, GetButtonDown("Fire1").</summary>
+        /// <summary>For the next frame: one touch there, mousePosition there, GetButtonDown("Fire1").</summary>
         public static void Touch(Vector2 screenPoint)
         {
-            s_PendingTouches.Add(new Touch { position = screenPoint, phase = TouchPhase.Began });
+            s_PendingTouches.Add(new Touch { position = screenPoint });
             s_MousePosition = screenPoint;
             s_PendingClick = true;
         }
@@ -750,7 +728,7 @@ namespace UnityEngine
             s_PendingClick = s_Click = false;
             s_MousePosition = Vector3.zero;
             Time.s_Time = Time.s_UnscaledTime = 0;
-            Time.s_DeltaTime = Time.s_UnscaledDeltaTime = 0;
+            Time.s_DeltaTime = 0;
             Time.s_TimeScale = 1f;
             FrameCount = 0;
             QuitRequested = false;
@@ -759,11 +737,7 @@ namespace UnityEngine
             PlayedClips.Clear();
             Exceptions.Clear();
             SceneManager.ClearHandlers();
-            Screen.ResetSize();
         }
-
-        /// <summary>Sets Screen.width/height and Screen.safeArea (default 1080x1920, safe area the whole screen).</summary>
-        public static void SetScreen(int width, int height, Rect safeArea) => Screen.Set(width, height, safeArea);
 
         // ---- internals ----
 
@@ -851,7 +825,6 @@ namespace UnityEngine
         internal static void MarkDontDestroy(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.m_GameObject;
-            if (go == null) return;
             if (go.m_Transform.m_Parent != null)
             {
                 Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
@@ -863,13 +836,12 @@ namespace UnityEngine
         internal static void QueueDestroy(Object obj)
         {
             if (obj == null) return;
-            if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
             if (!s_DestroyQueue.Contains(obj)) s_DestroyQueue.Add(obj);
         }
 
         static void ProcessDestroyQueue()
         {
-            for (int guard = 0; s_DestroyQueue.Count > 0 && guard < 100; guard++)
+            while (s_DestroyQueue.Count > 0)
             {
                 var batch = s_DestroyQueue.ToArray();
                 s_DestroyQueue.Clear();
@@ -890,7 +862,6 @@ namespace UnityEngine
             else if (obj is Component c)
             {
                 var owner = c.m_GameObject;
-                if (owner == null) { c.m_Destroyed = true; return; }
                 if (c is MonoBehaviour mb)
                 {
                     if (mb.m_Awoken && mb.enabled && owner.IsLive && owner.activeInHierarchy) Send(mb, "OnDisable");
@@ -954,14 +925,10 @@ namespace UnityEngine
 
         internal static void RequestLoad(string name) => s_PendingScene = name;
 
-        internal static string SceneNameAt(int buildIndex) =>
-            s_Scenes.Where(kv => kv.Value.index == buildIndex).Select(kv => kv.Key).FirstOrDefault();
-
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject ?? (original as Component)?.m_GameObject;
             if (srcGo == null) return original.CloneAsset();
 
@@ -990,13 +957,7 @@ namespace UnityEngine
                     t.position = p;
                     t.rotation = r;
                 }
-                else
-                {
-                    var p = src.position;
-                    var r = src.rotation;
-                    t.SetParent(parent, false);
-                    if (worldPositionStays) { t.position = p; t.rotation = r; }
-                }
+                else t.SetParent(parent, false);
             }
             finally { s_Defer--; }
             if (s_Defer == 0) AwakePending(created);
@@ -1045,7 +1006,7 @@ namespace UnityEngine
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
             foreach (var f in SerializedFields(src.GetType(), typeof(Component)))
-                f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map, 0));
+                f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map));
         }
 
         static bool IsSerializable(Type t)
@@ -1059,7 +1020,7 @@ namespace UnityEngine
             return t.IsDefined(typeof(SerializableAttribute), false) || (t.IsValueType && t.Namespace == "UnityEngine");
         }
 
-        static object CopyValue(object value, Type type, Dictionary<Object, Object> map, int depth)
+        static object CopyValue(object value, Type type, Dictionary<Object, Object> map)
         {
             if (value == null) return null;
             if (value is Object o) return map.TryGetValue(o, out var m) ? m : o;
@@ -1068,22 +1029,19 @@ namespace UnityEngine
             {
                 var et = type.GetElementType();
                 var copy = Array.CreateInstance(et, arr.Length);
-                for (int i = 0; i < arr.Length; i++) copy.SetValue(CopyValue(arr.GetValue(i), et, map, depth), i);
+                for (int i = 0; i < arr.Length; i++) copy.SetValue(CopyValue(arr.GetValue(i), et, map), i);
                 return copy;
             }
             if (value is IList list && type.IsGenericType)
             {
                 var et = type.GetGenericArguments()[0];
                 var copy = (IList)Activator.CreateInstance(type);
-                foreach (var e in list) copy.Add(CopyValue(e, et, map, depth));
+                foreach (var e in list) copy.Add(CopyValue(e, et, map));
                 return copy;
             }
-            if (depth > 7) return null;
-            object inst;
-            try { inst = Activator.CreateInstance(type, true); }
-            catch (MissingMethodException) { inst = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
+            object inst = Activator.CreateInstance(type, true);
             foreach (var f in SerializedFields(type, typeof(object)))
-                f.SetValue(inst, CopyValue(f.GetValue(value), f.FieldType, map, depth + 1));
+                f.SetValue(inst, CopyValue(f.GetValue(value), f.FieldType, map));
             return inst;
         }
     }
@@ -1108,12 +1066,6 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>Loads the scene at the end of the current frame.</summary>
         public static void LoadScene(string sceneName) => PlayerLoop.RequestLoad(sceneName);
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            var name = PlayerLoop.SceneNameAt(sceneBuildIndex);
-            if (name == null) Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded.");
-            else PlayerLoop.RequestLoad(name);
-        }
 
         public static Scene GetActiveScene() => PlayerLoop.s_ActiveScene;
 
@@ -1136,7 +1088,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     [Serializable]
     public class UnityEvent
@@ -1144,7 +1095,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> m_Calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
         public void RemoveAllListeners() => m_Calls.Clear();
         public void Invoke() { foreach (var c in m_Calls.ToArray()) c(); }
     }
@@ -1155,8 +1105,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
-        public void RemoveAllListeners() => m_Calls.Clear();
         public void Invoke(T0 arg0) { foreach (var c in m_Calls.ToArray()) c(arg0); }
     }
 }

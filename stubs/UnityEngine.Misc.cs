@@ -11,16 +11,12 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
     }
-
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
         public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     /// <summary>Input as the host fed it through PlayerLoop.Touch / PressKey; it lasts one frame.</summary>
@@ -34,27 +30,16 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static int s_Width = 1080, s_Height = 1920;
-        static Rect? s_SafeArea;
-
-        public static int width => s_Width;
-        public static int height => s_Height;
-        public static Rect safeArea => s_SafeArea ?? new Rect(0, 0, s_Width, s_Height);
-
-        internal static void Set(int width, int height, Rect safe) { s_Width = width; s_Height = height; s_SafeArea = safe; }
-        internal static void ResetSize() { s_Width = 1080; s_Height = 1920; s_SafeArea = null; }
+        public static int width => 1080;
+        public static int height => 1920;
+        public static Rect safeArea => new Rect(0, 0, width, height);
     }
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
         OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
     }
 
     public static class Application
@@ -85,8 +70,6 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        public int value;
-
         public static int NameToLayer(string layerName)
         {
             switch (layerName)
@@ -135,8 +118,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Transform transform => collider == null ? null : collider.transform;
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics
@@ -144,7 +125,6 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
 
         /// <summary>The nearest enabled collider on an active object in layerMask whose bounds the ray enters.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -159,7 +139,7 @@ namespace UnityEngine
                 if (Enter(ray, col.bounds, maxDistance, out float d) && d < best)
                 {
                     best = d;
-                    hitInfo = new RaycastHit { collider = col, point = ray.GetPoint(d), distance = d };
+                    hitInfo = new RaycastHit { collider = col };
                 }
             }
             return hitInfo.collider != null;
@@ -199,10 +179,8 @@ namespace UnityEngine
 
     public sealed class BoxCollider : Collider
     {
-        [SerializeField] Vector3 m_Center;
         [SerializeField] Vector3 m_Size = Vector3.one;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
         public Vector3 size { get => m_Size; set => m_Size = value; }
 
         /// <summary>World-space box around the transformed local box.</summary>
@@ -213,7 +191,7 @@ namespace UnityEngine
                 Vector3 h = m_Size * 0.5f, min = Vector3.one * float.PositiveInfinity, max = Vector3.one * float.NegativeInfinity;
                 for (int i = 0; i < 8; i++)
                 {
-                    var corner = m_Center + new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z);
+                    var corner = new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z);
                     var p = transform.TransformPoint(corner);
                     min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
                     max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
@@ -258,10 +236,8 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Renderer
     {
-        [SerializeField] Sprite m_Sprite;
         [SerializeField] Color m_Color = Color.white;
 
-        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Color color { get => m_Color; set => m_Color = value; }
     }
 
@@ -276,11 +252,8 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        bool m_Playing;
-
-        public bool isPlaying => m_Playing && m_GameObject.activeInHierarchy;
-        public void Play() { if (m_GameObject.activeInHierarchy) m_Playing = true; }
-        public void Stop() => m_Playing = false;
+        /// <summary>Would start the effect; nothing is drawn here.</summary>
+        public void Play() { }
     }
 
     public sealed class TextMesh : Component
@@ -292,20 +265,14 @@ namespace UnityEngine
 
     public sealed class Texture2D : Object
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-
-        public int width { get; }
-        public int height { get; }
+        public Texture2D(int width, int height) { }
     }
 
     public sealed class Sprite : Object
     {
         Sprite() { }
 
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public sealed class AudioClip : Object
@@ -340,8 +307,7 @@ namespace UnityEngine
             PlayerLoop.PlayedClips.Add(m_Clip == null ? "" : m_Clip.name);
         }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public void PlayOneShot(AudioClip clip)
         {
             if (!isActiveAndEnabled || clip == null) return;
             PlayerLoop.PlayedClips.Add(clip.name);
@@ -354,8 +320,7 @@ namespace UnityEngine
 
     public enum TextAnchor
     {
-        UpperLeft, UpperCenter, UpperRight,
-        MiddleLeft, MiddleCenter, MiddleRight,
-        LowerLeft, LowerCenter, LowerRight,
+        UpperLeft,
+        MiddleLeft, MiddleRight,
     }
 }
