@@ -421,7 +421,6 @@ namespace UnityEngine
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public virtual Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
-        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = Quaternion.Normalize(value); }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
 
         public Vector3 position
@@ -433,7 +432,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation;
-            set => localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
+            set => m_LocalRotation = Quaternion.Normalize(m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value);
         }
 
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
@@ -453,12 +452,8 @@ namespace UnityEngine
             return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
-        }
+        /// <summary>Turns the transform by eulers degrees about its own axes.</summary>
+        public void Rotate(Vector3 eulers) => m_LocalRotation = Quaternion.Normalize(m_LocalRotation * Quaternion.Euler(eulers));
 
         /// <summary>Turns the transform by angle degrees about the axis through point (position and rotation).</summary>
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -581,12 +576,10 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>The object the host registered under that name (a component of it when T is a component type).</summary>
+        /// <summary>The object the host registered under that name.</summary>
         public static T Load<T>(string path) where T : Object
         {
-            if (!PlayerLoop.s_Resources.TryGetValue(path, out var o) || o == null) return null;
-            if (o is T t) return t;
-            if (o is GameObject go && typeof(Component).IsAssignableFrom(typeof(T))) return (T)(object)go.GetComponent(typeof(T));
+            if (PlayerLoop.s_Resources.TryGetValue(path, out var o) && o is T t) return t;
             return null;
         }
     }

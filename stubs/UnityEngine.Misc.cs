@@ -70,18 +70,8 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        public static int NameToLayer(string layerName)
-        {
-            switch (layerName)
-            {
-                case "Default": return 0;
-                case "TransparentFX": return 1;
-                case "Ignore Raycast": return 2;
-                case "Water": return 4;
-                case "UI": return 5;
-                default: return -1;
-            }
-        }
+        /// <summary>The layer's index; the scripts ask only for Unity's built-in "UI" layer (5).</summary>
+        public static int NameToLayer(string layerName) => layerName == "UI" ? 5 : -1;
     }
 
     /// <summary>Orthographic camera whose screen points are world points with the same x and y.</summary>
@@ -91,20 +81,17 @@ namespace UnityEngine
         [SerializeField] bool m_Orthographic = true;
         [SerializeField] Rect m_Rect = new Rect(0, 0, 1, 1);
 
-        /// <summary>The first enabled live camera tagged "MainCamera", else named "Main Camera", else the first enabled one.</summary>
+        /// <summary>The first enabled live camera tagged "MainCamera".</summary>
         public static Camera main
         {
             get
             {
-                Camera byName = null, any = null;
                 foreach (var c in PlayerLoop.s_Components)
                 {
                     if (!(c is Camera cam) || c.m_Destroyed || !cam.enabled || !c.m_GameObject.IsLive || !c.m_GameObject.activeInHierarchy) continue;
                     if (c.m_GameObject.tag == "MainCamera") return cam;
-                    if (byName == null && c.m_GameObject.name == "Main Camera") byName = cam;
-                    if (any == null) any = cam;
                 }
-                return byName ?? any;
+                return null;
             }
         }
 
