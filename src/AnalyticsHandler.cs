@@ -7,11 +7,7 @@ using UnityEngine;
 /// </summary>
 public static class AnalyticsHandler {
 
-	static bool initialized;
-
 	public static void Initialize() {
-		if (initialized) return;
-		initialized = true;
 		Debug.Log("analytics: initialized");
 	}
 

@@ -86,8 +86,7 @@ public class AnimationController : MonoBehaviour {
 	/// completions add are finished too.
 	/// </summary>
 	public void completeAll() {
-		// Bounded, so completions that keep adding tweens cannot loop forever.
-		for (int guard = 0; guard < 10000; guard++) {
+		while (true) {
 			Tween tween = null;
 			foreach (Transform key in order) {
 				Queue<Tween> queue;

@@ -55,7 +55,7 @@ public class LBClient
 
     /// <summary>Seconds a reply may take before its handler gets TimeoutError.</summary>
     public static float timeoutSeconds = 10f;
-    public static int connectTimeoutMilliseconds = 5000;
+    const int connectTimeoutMilliseconds = 5000;
 
     public bool didInitialSetup = false;
     public bool needsToUpdateUsage = false;
@@ -103,9 +103,6 @@ public class LBClient
     string authUUID;
     string authKey;
     string pendingKey;      // the key of a registration (or social sign-in) until its info arrives
-
-    LBClientResult lastAlertResult;
-    DateTime lastAlertTime = DateTime.MinValue;
 
     public bool isConnected
     {
@@ -476,11 +473,6 @@ public class LBClient
 
     void showDefaultAlert(LBClientResult result, string message)
     {
-        // One failure often reaches here twice (a connect, then the send behind it): one alert.
-        DateTime now = DateTime.UtcNow;
-        if (result == lastAlertResult && (now - lastAlertTime).TotalSeconds < 2) return;
-        lastAlertResult = result;
-        lastAlertTime = now;
         AlertPopup.showErrorAlert("ERROR!", textForError(result, message));
     }
 

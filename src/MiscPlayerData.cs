@@ -23,24 +23,21 @@ public static class MiscPlayerData
     {
         spinsLeft = json.Value<int>("spins_left");
         maxSpins = json.Value<int>("max_spins");
-        spinTimerEndTime = timeFrom(json["spin_end"]);
+        spinTimerEndTime = timeFrom(json, "spin_end");
         spinIntervalHours = json.Value<double>("spin_hours");
         adsLeft = json.Value<int>("ads_left");
         maxAds = json.Value<int>("max_ads");
-        adWatchTimerEndTime = timeFrom(json["ad_end"]);
+        adWatchTimerEndTime = timeFrom(json, "ad_end");
         adIntervalHours = json.Value<double>("ad_hours");
         is2xCoinEnabled = json.Value<bool>("two_x");
         adsEnabled = json.Value<bool>("ads_enabled");
     }
 
     /// <summary>
-    /// A time is unix seconds (UTC); a date string is read too; missing or null means now.
+    /// A time is unix seconds (UTC).
     /// </summary>
-    static DateTime timeFrom(JToken token)
+    static DateTime timeFrom(JObject json, string key)
     {
-        if (token == null || token.Type == JTokenType.Null) return DateTime.UtcNow;
-        if (token.Type == JTokenType.Integer || token.Type == JTokenType.Float)
-            return DateTimeOffset.FromUnixTimeMilliseconds((long)(token.ToObject<double>() * 1000)).UtcDateTime;
-        return token.ToObject<DateTime>().ToUniversalTime();
+        return DateTimeOffset.FromUnixTimeSeconds(json.Value<long>(key)).UtcDateTime;
     }
 }

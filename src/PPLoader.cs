@@ -28,8 +28,7 @@ public class PPLoader : MonoBehaviour {
 	}
 
 	public void download(string url, System.Action<Sprite> callback) {
-		Sprite sprite = spriteFor(url);
-		if (callback != null) callback(sprite);
+		callback(spriteFor(url));
 	}
 
 	Sprite spriteFor(string url) {
@@ -43,7 +42,7 @@ public class PPLoader : MonoBehaviour {
 		}
 
 		Sprite sprite;
-		if (!downloaded.TryGetValue(url, out sprite) || sprite == null) {
+		if (!downloaded.TryGetValue(url, out sprite)) {
 			sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
 			sprite.name = url;
 			downloaded[url] = sprite;

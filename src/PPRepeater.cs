@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// </summary>
 public class PPRepeater : MonoBehaviour {
 
-	public float interval = 0.25f;
+	const float interval = 0.25f;
 
 	bool repeating = true;
 	float elapsed;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json.Linq;
@@ -21,9 +20,6 @@ public class PlayerInfo
 
     public Sprite profilePicture;
     public string profilePictureUrl;
-
-    // Images that asked for the picture while it was still loading.
-    List<Image> waitingImages = new List<Image>();
 
     public PlayerInfo(JToken record)
     {
@@ -52,40 +48,31 @@ public class PlayerInfo
     /// </summary>
     public void setPicture(Image image)
     {
-        if (image == null) return;
         if (profilePicture != null)
         {
             image.sprite = profilePicture;
             return;
         }
-        if (!waitingImages.Contains(image)) waitingImages.Add(image);
-        downloadPP();
+        download((Sprite sprite) => { image.sprite = sprite; });
     }
 
     public void downloadPP()
     {
-        string url = string.IsNullOrEmpty(profilePictureUrl) ? "ppIndex0" : profilePictureUrl;
-        string requested = profilePictureUrl;
-        PPLoader.loader.download(url, (Sprite sprite) =>
-        {
-            // A picture changed meanwhile ignores the older download.
-            if (requested != profilePictureUrl) return;
-            profilePicture = sprite;
-            foreach (Image image in waitingImages)
-            {
-                if (image != null) image.sprite = sprite;
-            }
-            waitingImages.Clear();
-        });
+        download(null);
     }
 
-    public JArray toJson()
+    void download(System.Action<Sprite> then)
     {
-        return new JArray(uuid, coins, wins, losses, coinsWon, leaderboardPosition, profilePictureUrl);
+        string url = string.IsNullOrEmpty(profilePictureUrl) ? "ppIndex0" : profilePictureUrl;
+        PPLoader.loader.download(url, (Sprite sprite) =>
+        {
+            profilePicture = sprite;
+            if (then != null) then(sprite);
+        });
     }
 
     public void save(string key)
     {
-        Utils.prefs.set(key, toJson());
+        Utils.prefs.set(key, new JArray(uuid, coins, wins, losses, coinsWon, leaderboardPosition, profilePictureUrl));
     }
 }

@@ -10,22 +10,20 @@ public class RateUs {
 	public static int winCounter;
 	public static RateUs rateUs = new RateUs();
 
-	public const int winsBeforeAsking = 3;
+	const int winsBeforeAsking = 3;
 	const string ratedKey = "rated_app";
 	const string storeUrl = "https://play.google.com/store/apps/details?id=com.ludoone.game";
 
 	public void RateUsNow() {
 		if (winCounter < winsBeforeAsking) return;
-		if (Utils.prefs != null && Utils.prefs.get<int>(ratedKey, 0) == 1) return;
+		if (Utils.prefs.get<int>(ratedKey, 0) == 1) return;
 		winCounter = 0;
 
 		List<string> buttons = new List<string> { "RATE NOW", "LATER" };
 		List<OnAlertButtonPressed> actions = new List<OnAlertButtonPressed>();
 		actions.Add(() => {
-			if (Utils.prefs != null) {
-				Utils.prefs.set(ratedKey, 1);
-				Utils.prefs.flushInBG();
-			}
+			Utils.prefs.set(ratedKey, 1);
+			Utils.prefs.flushInBG();
 			Application.OpenURL(storeUrl);
 		});
 		actions.Add(null);

@@ -34,11 +34,11 @@ public class SoundManager : MonoBehaviour {
 		return Utils.prefs != null ? Utils.prefs.get<int>(key, 1) == 1 : toggle;
 	}
 
-	public static bool musicOn() {
+	static bool musicOn() {
 		return settingOn("Music", SettingsHandler.musicToggle);
 	}
 
-	public static bool sfxOn() {
+	static bool sfxOn() {
 		return settingOn("Sfx", SettingsHandler.sfxToggle);
 	}
 

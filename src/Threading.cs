@@ -30,7 +30,6 @@ public class Threading : MonoBehaviour {
 	}
 
 	public void addForegroundTask(Task task) {
-		if (task == null) return;
 		lock (foregroundTasks) {
 			foregroundTasks.Enqueue(task);
 		}
@@ -55,7 +54,6 @@ public class Threading : MonoBehaviour {
 	}
 
 	public void runTaskInBackground(Task task) {
-		if (task == null) return;
 		lock (backgroundLock) {
 			if (backgroundThread == null) {
 				BlockingCollection<Task> queue = new BlockingCollection<Task>();

@@ -5,7 +5,6 @@ using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using Facebook.Unity;
 
 /// <summary>
 /// Game-wide helpers: the saved preferences, seat geometry, camera size and small player-list and
@@ -18,12 +17,12 @@ public class Utils {
 	/// </summary>
 	public static Prefs prefs;
 
-	public const string prefsFileName = "prefs.json";
+	const string prefsFileName = "prefs.json";
 	const int storageVersion = 1;
 
 	/// <summary>
 	/// Loads the prefs from Application.persistentDataPath/prefs.json, or starts empty when the
-	/// file is missing or unreadable. Stored as plain JSON, no encryption.
+	/// file is missing. Stored as plain JSON, no encryption.
 	/// </summary>
 	public static void initializeEncPrefs() {
 		prefs = new Prefs(Path.Combine(Application.persistentDataPath, prefsFileName));
@@ -63,19 +62,14 @@ public class Utils {
 	}
 
 	public static bool listContainsUUID(List<PlayerInfo> list, string uuid) {
-		if (list == null) return false;
-		foreach (PlayerInfo info in list) {
-			if (info != null && info.uuid == uuid) return true;
-		}
-		return false;
+		return list.Exists(info => info.uuid == uuid);
 	}
 
 	/// <summary>
 	/// Removes every entry with that uuid; true when one was there.
 	/// </summary>
 	public static bool removeUUIDFromList(List<PlayerInfo> list, string uuid) {
-		if (list == null) return false;
-		return list.RemoveAll(info => info != null && info.uuid == uuid) > 0;
+		return list.RemoveAll(info => info.uuid == uuid) > 0;
 	}
 
 	public static string ppUrlForFBUser(string id) {
@@ -108,41 +102,20 @@ public class Utils {
 
 		public Prefs(string path) {
 			this.path = path;
-			data = load(path);
-		}
-
-		static JObject load(string path) {
-			try {
-				if (File.Exists(path)) {
-					return JObject.Parse(File.ReadAllText(path));
-				}
-			}
-			catch (Exception e) {
-				Debug.Log("prefs: could not read " + path + ", starting empty: " + e.Message);
-			}
-			return new JObject();
+			data = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
 		}
 
 		/// <summary>
-		/// The stored value as T, or defaultValue when the key is missing or does not convert.
-		/// JToken types get a copy of the stored JSON.
+		/// The stored value as T, or defaultValue when the key is missing. JToken types get a copy
+		/// of the stored JSON.
 		/// </summary>
 		public T get<T>(string key, T defaultValue = default(T)) {
 			lock (data) {
 				JToken token;
-				if (!data.TryGetValue(key, out token) || token == null || token.Type == JTokenType.Null) {
+				if (!data.TryGetValue(key, out token) || token.Type == JTokenType.Null) {
 					return defaultValue;
 				}
-				if (typeof(JToken).IsAssignableFrom(typeof(T))) {
-					JToken copy = token.DeepClone();
-					return copy is T ? (T)(object)copy : defaultValue;
-				}
-				try {
-					return token.ToObject<T>();
-				}
-				catch (Exception) {
-					return defaultValue;
-				}
+				return token.ToObject<T>();
 			}
 		}
 
@@ -150,9 +123,6 @@ public class Utils {
 			lock (data) {
 				if (value == null) {
 					data.Remove(key);
-				}
-				else if (value is JToken) {
-					data[key] = ((JToken)value).DeepClone();
 				}
 				else {
 					data[key] = JToken.FromObject(value);
@@ -194,11 +164,7 @@ public class Utils {
 				// A later snapshot already written wins over an older one finishing late.
 				if (v < writtenVersion) return;
 				try {
-					string dir = Path.GetDirectoryName(path);
-					if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-					string tmp = path + ".tmp";
-					File.WriteAllText(tmp, json);
-					File.Move(tmp, path, true);
+					File.WriteAllText(path, json);
 					writtenVersion = v;
 				}
 				catch (Exception e) {
