@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 /// action only closes) after the alert closes.
 ///
 /// Prefab: Resources "AlertPopup", a GameObject with this component and a RectTransform, made
-/// under the object named "Canvas" (or the first Canvas) on each alert. Its children:
+/// under the object named "Canvas" on each alert. Its children:
 ///   "Title"           Text
 ///   "Message"         Text
 ///   "ButtonsV"        RectTransform: parent of the buttons stacked top to bottom (showAlertV)
@@ -24,7 +24,6 @@ public class AlertPopup : MonoBehaviour {
 	static GameObject prefab;
 
 	List<OnAlertButtonPressed> actions = new List<OnAlertButtonPressed>();
-	bool closed;
 
 	public static void showErrorAlert(string title, string message, OnAlertButtonPressed onPressed = null) {
 		show(title, message, new List<string> { "OK" }, new List<OnAlertButtonPressed> { onPressed }, false);
@@ -38,29 +37,16 @@ public class AlertPopup : MonoBehaviour {
 		show(title, message, buttons, actions, false);
 	}
 
-	static AlertPopup show(string title, string message, List<string> buttons, List<OnAlertButtonPressed> actions, bool vertical) {
+	static void show(string title, string message, List<string> buttons, List<OnAlertButtonPressed> actions, bool vertical) {
 		Debug.Log("alert: " + title + (string.IsNullOrEmpty(message) ? "" : " - " + message) + " [" + string.Join(" | ", buttons) + "]");
 		if (prefab == null) prefab = Resources.Load<GameObject>(prefabName);
-		if (prefab == null) {
-			Debug.Log("alert: no " + prefabName + " prefab to show it with");
-			return null;
-		}
 
-		Transform parent = null;
 		GameObject canvas = GameObject.Find("Canvas");
-		if (canvas != null) parent = canvas.transform;
-		else {
-			Canvas anyCanvas = FindObjectOfType<Canvas>();
-			if (anyCanvas != null) parent = anyCanvas.transform;
-		}
-
-		GameObject popupObject = parent != null ? Instantiate(prefab, parent) : Instantiate(prefab);
+		GameObject popupObject = canvas != null ? Instantiate(prefab, canvas.transform) : Instantiate(prefab);
 		popupObject.transform.SetAsLastSibling();
-		AlertPopup popup = popupObject.GetComponent<AlertPopup>();
-		popup.set(title, message, buttons, actions, vertical);
+		popupObject.GetComponent<AlertPopup>().set(title, message, buttons, actions, vertical);
 		// A menu popup, as UIAnimator.open makes one: the back key does not stack another on it.
 		if (SceneManager.GetActiveScene().name == "menu") MainUI.popupActive = true;
-		return popup;
 	}
 
 	void set(string title, string message, List<string> buttons, List<OnAlertButtonPressed> actions, bool vertical) {
@@ -98,10 +84,8 @@ public class AlertPopup : MonoBehaviour {
 	}
 
 	void pressed(int index) {
-		if (closed) return;
-		closed = true;
 		if (SceneManager.GetActiveScene().name == "menu") MainUI.popupActive = false;
-		if (SoundManager.manager != null) SoundManager.manager.playButtonClickSfx();
+		SoundManager.manager.playButtonClickSfx();
 		gameObject.SetActive(false);
 		Destroy(gameObject);
 		OnAlertButtonPressed action = actions[index];

@@ -340,7 +340,7 @@ public class LBClient
             string line;
             while ((line = reader.ReadLine()) != null)
             {
-                if (line.Trim().Length > 0) received(line);
+                received(line);
             }
         }
         catch (Exception)
@@ -351,22 +351,10 @@ public class LBClient
 
     void received(string line)
     {
-        JObject message;
-        try
-        {
-            message = JObject.Parse(line);
-        }
-        catch (JsonException)
-        {
-            Debug.Log("LBClient: unreadable line from server: " + line);
-            return;
-        }
-
-        string function = (string)message["function"] ?? "";
-        JToken resultToken = message["result"];
-        LBClientResult result = resultToken == null || resultToken.Type == JTokenType.Null
-            ? LBClientResult.OK : (LBClientResult)resultToken.ToObject<int>();
-        JObject parameters = message["params"] as JObject ?? new JObject();
+        JObject message = JObject.Parse(line);
+        string function = (string)message["function"];
+        LBClientResult result = (LBClientResult)(int)message["result"];
+        JObject parameters = (JObject)message["params"];
 
         Pending p = null;
         HashSet<LBClientResult> custom;
@@ -506,18 +494,16 @@ public class LBClient
 
     void readInfo(JObject info)
     {
-        if (info["ranks"] != null) Ranks.load(info["ranks"]);
-        if (info["bet_tiers"] != null) BetTierData.load(info["bet_tiers"]);
+        Ranks.load(info["ranks"]);
+        BetTierData.load(info["bet_tiers"]);
         PlayerInfo.myInfo = new PlayerInfo(info["info"]);
-        if (info["buddies"] is JObject buddies) BuddiesUI.setBuddies(buddies);
-        if (info["misc"] is JObject misc) MiscPlayerData.load(misc);
-        if (info["online"] is JObject online) OnlinePlayers.load(online);
-        if (info["powerups"] is JObject powerups)
-        {
-            Utils.prefs.set("hn_powerup_cost", powerups.Value<int>("higher_numbers"));
-            Utils.prefs.set("immunity_powerup_cost", powerups.Value<int>("immunity"));
-            loadPowerupCosts();
-        }
+        BuddiesUI.setBuddies((JObject)info["buddies"]);
+        MiscPlayerData.load((JObject)info["misc"]);
+        OnlinePlayers.load((JObject)info["online"]);
+        JToken powerups = info["powerups"];
+        Utils.prefs.set("hn_powerup_cost", powerups.Value<int>("higher_numbers"));
+        Utils.prefs.set("immunity_powerup_cost", powerups.Value<int>("immunity"));
+        loadPowerupCosts();
 
         authUUID = PlayerInfo.myInfo.uuid;
         if (pendingKey != null)
