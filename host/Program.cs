@@ -235,24 +235,16 @@ public static class Program
         else Console.WriteLine("error: no button or toggle at " + path);
     }
 
-    // ---- call <Component>[@path] <method> [args] ----
+    // ---- call <Component> <method> [args] ----
 
     static void Call(string rest)
     {
         var parts = rest.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length < 2) { Console.WriteLine("error: call <Component> <method> [args]"); return; }
-        string typeName = parts[0], at = null;
-        int atIndex = typeName.IndexOf('@');
-        if (atIndex >= 0) { at = typeName.Substring(atIndex + 1); typeName = typeName.Substring(0, atIndex); }
+        string typeName = parts[0];
         if (!componentTypes.TryGetValue(typeName, out var type)) { Console.WriteLine("error: no component type " + typeName); return; }
 
-        Component target;
-        if (at != null)
-        {
-            var go = Find(at);
-            target = go == null ? null : go.GetComponent(type);
-        }
-        else target = Live(type);
+        Component target = Live(type);
         if (target == null) { Console.WriteLine("error: no live " + typeName); return; }
 
         string argLine = parts.Length > 2 ? parts[2] : "";

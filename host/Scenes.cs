@@ -79,9 +79,7 @@ public static class Scenes
     static Button PBtn(string name, Transform parent, string label, Component target, string method)
     {
         var b = Btn(name, parent, label);
-        var call = b.gameObject.AddComponent<ButtonCall>();
-        call.target = target;
-        call.method = method;
+        b.gameObject.AddComponent<ButtonCall>().set(target, method);
         return b;
     }
 
@@ -806,11 +804,10 @@ public class ButtonCall : MonoBehaviour
     public Component target;
     public string method;
 
-    public ButtonCall set(Component target, string method)
+    public void set(Component target, string method)
     {
         this.target = target;
         this.method = method;
-        return this;
     }
 
     void Awake()

@@ -91,7 +91,7 @@ namespace LudoServerStub
         readonly JObject tiers;
         readonly Random rng = new Random();
         TcpListener listener;
-        Timer timer;
+        Timer timer;   // held so the timer is not collected
         int port;
 
         public LudoServer(int port = 0)
@@ -111,13 +111,6 @@ namespace LudoServerStub
             port = ((IPEndPoint)listener.LocalEndpoint).Port;
             new Thread(AcceptLoop) { IsBackground = true, Name = "LudoServer accept" }.Start();
             timer = new Timer(_ => Tick(), null, 200, 200);
-        }
-
-        public void Stop()
-        {
-            timer?.Dispose();
-            try { listener?.Stop(); } catch (Exception) { }
-            lock (gate) foreach (var c in conns.ToList()) c.tcp.Close();
         }
 
         /// <summary>For tests: the next info_request of every player counts as the first login of a day.</summary>
@@ -150,12 +143,10 @@ namespace LudoServerStub
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    if (line.Trim().Length == 0) continue;
                     Log("<- " + line);
-                    JObject msg;
-                    try { msg = JObject.Parse(line); } catch (JsonException) { c.Send("", Result.BadRequest, null); continue; }
-                    string fn = (string)msg["function"] ?? "";
-                    var ps = msg["params"] as JObject ?? new JObject();
+                    JObject msg = JObject.Parse(line);
+                    string fn = (string)msg["function"];
+                    var ps = (JObject)msg["params"];
                     lock (gate)
                     {
                         try { Handle(c, fn, ps); }
@@ -212,14 +203,14 @@ namespace LudoServerStub
                 case "info_request": InfoRequest(c, ps); return;
             }
             var p = c.player;
-            if (p == null && fn == "update_usage") { c.usage += Math.Max(0, (long?)ps["coins"] ?? 0); return; }
+            if (p == null && fn == "update_usage") { c.usage += (long)ps["coins"]; return; }
             if (p == null) { c.Send(ps["room_function"] != null ? "room" : fn, Result.BadAuth, null); return; }
             if (ps["fb_friends"] is JArray friends) p.fbFriends = friends.Select(t => (string)t).ToList();
             switch (fn)
             {
                 case "connect_fb": ConnectFB(p, ps); return;
                 case "update_pp": p.ppUrl = (string)ps["pp_url"] ?? ""; return;
-                case "update_usage": p.coins += Math.Max(0, (long?)ps["coins"] ?? 0); return;
+                case "update_usage": p.coins += (long)ps["coins"]; return;
                 case "buddies": SendBuddies(p, Result.OK); return;
                 case "search": Search(p, ps); return;
                 case "send_buddy_request":
@@ -292,10 +283,7 @@ namespace LudoServerStub
             string fb = SocialId(ps);
             Result r = Result.OK;
             if (name.Length < 4 || name.Length > 15 || name.Trim() != name) r = Result.InvalidName;
-            else if (string.IsNullOrEmpty(key)) r = Result.BadRequest;
-            // "current" and "room_function" are keys of room messages, so they cannot be player names.
-            else if (players.ContainsKey(name) || name.Equals("current", StringComparison.OrdinalIgnoreCase)
-                || name.Equals("room_function", StringComparison.OrdinalIgnoreCase)) r = Result.NameTaken;
+            else if (players.ContainsKey(name)) r = Result.NameTaken;
             else if (BySocial(fb) != null) r = Result.SocialIdTaken;
             if (r != Result.OK) { c.Send("register", r, null); return; }
 
@@ -517,7 +505,7 @@ namespace LudoServerStub
             const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ";
             string code;
             do code = new string(Enumerable.Range(0, 5).Select(_ => letters[rng.Next(letters.Length)]).ToArray());
-            while (rooms.ContainsKey(code) || players.ContainsKey(code));
+            while (rooms.ContainsKey(code));
             var r = new Room { code = code, kind = kind, tier = tier, size = size };
             rooms[code] = r;
             return r;
@@ -526,7 +514,6 @@ namespace LudoServerStub
         /// <summary>Checks the tier and the player's coins; on a refusal tells the player and returns false.</summary>
         bool CanEnter(Player p, string rf, int tier, int factor)
         {
-            if (Tier(tier) == null) { RoomError(p, rf, Result.BadRequest); return false; }
             if (p.coins < Entry(tier) * factor) { RoomError(p, rf, Result.NotEnoughCoins); return false; }
             if (p.room != null) QuitRoom(p);
             return true;
@@ -545,7 +532,6 @@ namespace LudoServerStub
         void MakeMatch(Player p, JObject ps)
         {
             int n = (int?)ps["players"] ?? 2, tier = (int?)ps["bettier"] ?? 0;
-            if (n < 2 || n > 4) { RoomError(p, "make_match", Result.BadRequest); return; }
             if (!CanEnter(p, "make_match", tier, 1)) return;
             var r = rooms.Values.FirstOrDefault(x => x.kind == "regular" && !x.started && x.tier == tier && x.size == n && x.members.Count < n)
                 ?? NewRoom("regular", tier, n);
@@ -643,7 +629,7 @@ namespace LudoServerStub
                 case "move_pawn": Move(r, s, index); break;
                 case "sync": SendSync(r, p); break;
                 case "text_message":
-                    long cost = Math.Max(0, (long?)ps["cost"] ?? 0);
+                    long cost = (long)ps["cost"];
                     if (p.coins < cost) break;
                     p.coins -= cost;
                     Broadcast(r, rf, new JObject { ["uuid"] = p.uuid, ["message"] = (string)ps["message"] ?? "" });

@@ -1,5 +1,5 @@
 // This is a stand-in for the game's server: the console entry point.
-// `dotnet run --project stubs/server [--port N] [--timeout SECONDS]` listens on 127.0.0.1 (default port 7777),
+// `dotnet run --project stubs/server [--port N]` listens on 127.0.0.1 (default port 7777),
 // prints the port and runs until killed.
 using System;
 using System.Threading;
@@ -11,13 +11,11 @@ namespace LudoServerStub
         static void Main(string[] args)
         {
             int port = 7777;
-            float timeout = 30;
             for (int i = 0; i + 1 < args.Length; i++)
             {
                 if (args[i] == "--port") port = int.Parse(args[++i]);
-                else if (args[i] == "--timeout") timeout = float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
             }
-            var server = new LudoServer(port) { TurnTimeout = timeout, Verbose = true };
+            var server = new LudoServer(port) { Verbose = true };
             server.Start();
             Console.WriteLine("Ludo server stand-in listening on 127.0.0.1:" + server.Port);
             Thread.Sleep(Timeout.Infinite);
