@@ -53,8 +53,7 @@ public static class MUtils {
 	/// </summary>
 	public static void setCameraRect(bool safeAreaOnly, float canvasUnitsPerWorldUnit) {
 		Camera camera = Camera.main;
-		if (camera == null) return;
-		if (safeAreaOnly && Screen.width > 0 && Screen.height > 0) {
+		if (safeAreaOnly) {
 			Rect safe = Screen.safeArea;
 			camera.rect = new Rect(safe.x / Screen.width, safe.y / Screen.height, safe.width / Screen.width, safe.height / Screen.height);
 		}

@@ -27,9 +27,8 @@ public class PPRepeater : MonoBehaviour {
 	void Update() {
 		if (!repeating || PPLoader.loader == null) return;
 		Sprite[] avatars = PPLoader.loader.avatarImages;
-		if (avatars == null || avatars.Length == 0) return;
+		if (avatars.Length == 0) return;
 		if (image == null) image = GetComponent<Image>();
-		if (image == null) return;
 
 		elapsed += Time.deltaTime;
 		if (image.sprite != null && elapsed < interval) return;

@@ -6,14 +6,14 @@ using UnityEngine;
 /// SettingsHandler keeps (prefs "Music" and "Sfx", 1 on, 0 off; on when unset). The clips are
 /// blank placeholders made on first use, named after the sound. Singleton kept across scenes;
 /// duplicates remove themselves in Awake.
-/// Inspector: musicSound and sfxSound are made on this object when left empty.
+/// Its two AudioSources, musicSound and sfxSound, are made on this object.
 /// </summary>
 public class SoundManager : MonoBehaviour {
 
 	public static SoundManager manager;
 
 	public AudioSource musicSound;
-	public AudioSource sfxSound;
+	AudioSource sfxSound;
 
 	readonly Dictionary<string, AudioClip> clips = new Dictionary<string, AudioClip>();
 
@@ -24,8 +24,8 @@ public class SoundManager : MonoBehaviour {
 		}
 		manager = this;
 		DontDestroyOnLoad(gameObject);
-		if (musicSound == null) musicSound = gameObject.AddComponent<AudioSource>();
-		if (sfxSound == null) sfxSound = gameObject.AddComponent<AudioSource>();
+		musicSound = gameObject.AddComponent<AudioSource>();
+		sfxSound = gameObject.AddComponent<AudioSource>();
 		musicSound.loop = true;
 	}
 

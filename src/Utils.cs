@@ -56,8 +56,7 @@ public class Utils {
 	/// </summary>
 	public static void setOrthoSize() {
 		Camera camera = Camera.main;
-		if (camera == null) return;
-		float aspect = Screen.height > 0 && Screen.width > 0 ? (float)Screen.width / Screen.height : 1f;
+		float aspect = (float)Screen.width / Screen.height;
 		camera.orthographicSize = Mathf.Max(boardHalfExtent, boardHalfExtent / aspect);
 	}
 
