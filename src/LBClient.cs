@@ -55,7 +55,7 @@ public class LBClient
 
     /// <summary>Seconds a reply may take before its handler gets TimeoutError.</summary>
     public static float timeoutSeconds = 10f;
-    public static int connectTimeoutMilliseconds = 5000;
+    const int connectTimeoutMilliseconds = 5000;
 
     public bool didInitialSetup = false;
     public bool needsToUpdateUsage = false;
@@ -103,9 +103,6 @@ public class LBClient
     string authUUID;
     string authKey;
     string pendingKey;      // the key of a registration (or social sign-in) until its info arrives
-
-    LBClientResult lastAlertResult;
-    DateTime lastAlertTime = DateTime.MinValue;
 
     public bool isConnected
     {
@@ -343,7 +340,7 @@ public class LBClient
             string line;
             while ((line = reader.ReadLine()) != null)
             {
-                if (line.Trim().Length > 0) received(line);
+                received(line);
             }
         }
         catch (Exception)
@@ -354,22 +351,10 @@ public class LBClient
 
     void received(string line)
     {
-        JObject message;
-        try
-        {
-            message = JObject.Parse(line);
-        }
-        catch (JsonException)
-        {
-            Debug.Log("LBClient: unreadable line from server: " + line);
-            return;
-        }
-
-        string function = (string)message["function"] ?? "";
-        JToken resultToken = message["result"];
-        LBClientResult result = resultToken == null || resultToken.Type == JTokenType.Null
-            ? LBClientResult.OK : (LBClientResult)resultToken.ToObject<int>();
-        JObject parameters = message["params"] as JObject ?? new JObject();
+        JObject message = JObject.Parse(line);
+        string function = (string)message["function"];
+        LBClientResult result = (LBClientResult)(int)message["result"];
+        JObject parameters = (JObject)message["params"];
 
         Pending p = null;
         HashSet<LBClientResult> custom;
@@ -476,11 +461,6 @@ public class LBClient
 
     void showDefaultAlert(LBClientResult result, string message)
     {
-        // One failure often reaches here twice (a connect, then the send behind it): one alert.
-        DateTime now = DateTime.UtcNow;
-        if (result == lastAlertResult && (now - lastAlertTime).TotalSeconds < 2) return;
-        lastAlertResult = result;
-        lastAlertTime = now;
         AlertPopup.showErrorAlert("ERROR!", textForError(result, message));
     }
 
@@ -514,18 +494,16 @@ public class LBClient
 
     void readInfo(JObject info)
     {
-        if (info["ranks"] != null) Ranks.load(info["ranks"]);
-        if (info["bet_tiers"] != null) BetTierData.load(info["bet_tiers"]);
+        Ranks.load(info["ranks"]);
+        BetTierData.load(info["bet_tiers"]);
         PlayerInfo.myInfo = new PlayerInfo(info["info"]);
-        if (info["buddies"] is JObject buddies) BuddiesUI.setBuddies(buddies);
-        if (info["misc"] is JObject misc) MiscPlayerData.load(misc);
-        if (info["online"] is JObject online) OnlinePlayers.load(online);
-        if (info["powerups"] is JObject powerups)
-        {
-            Utils.prefs.set("hn_powerup_cost", powerups.Value<int>("higher_numbers"));
-            Utils.prefs.set("immunity_powerup_cost", powerups.Value<int>("immunity"));
-            loadPowerupCosts();
-        }
+        BuddiesUI.setBuddies((JObject)info["buddies"]);
+        MiscPlayerData.load((JObject)info["misc"]);
+        OnlinePlayers.load((JObject)info["online"]);
+        JToken powerups = info["powerups"];
+        Utils.prefs.set("hn_powerup_cost", powerups.Value<int>("higher_numbers"));
+        Utils.prefs.set("immunity_powerup_cost", powerups.Value<int>("immunity"));
+        loadPowerupCosts();
 
         authUUID = PlayerInfo.myInfo.uuid;
         if (pendingKey != null)
