@@ -140,6 +140,8 @@ public class OnlinePlayTests
 		Harness.Run("call GameUI finishImmunity 0");
 		Harness.Until(() => Board().teamMap[0].players[0].isImmune && b.Got("activate_immunity"));
 		Assert.Equal(0, b.Last("activate_immunity").Value<int>("index"));
+		// The server's count, read back as the menu does (the login panel's handler is not for the game scene).
+		LBClient.universal.mapResponseFor("info_request", (result, info) => { });
 		LBClient.universal.requestInfo();
 		Harness.Frames(5);
 		Assert.Equal(coins - LBClient.hnPowerupCost - LBClient.immunityPowerupCost, PlayerInfo.myInfo.coins);
