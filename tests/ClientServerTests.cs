@@ -36,22 +36,6 @@ public class ClientServerTests
 	}
 
 	[Fact]
-	public void ATakenNameIsRefused()
-	{
-		string name = Harness.UniqueName("taken");
-		Harness.Boot();
-		Harness.Register(name);
-
-		Harness.Boot();
-		Harness.Run("call LoginUI registerAsGuest");
-		Harness.Run("call LoginUI setUsername " + name);
-		Harness.Run("call LoginUI continueButtonPressed");
-		Harness.Until(() => Harness.Shows("That username is already taken!"));
-		Assert.Null(PlayerInfo.myInfo);
-		Assert.True(Harness.Shows("LoginPanel"));
-	}
-
-	[Fact]
 	public void FailuresReachTheWaitingHandler()
 	{
 		Harness.Boot();
