@@ -29,14 +29,19 @@ public static class Harness
 		}
 	}
 
-	/// <summary>A new data folder with empty prefs.</summary>
-	public static string FreshPrefs(string dir = null) {
+	/// <summary>The data folder (a new one unless given), its prefs not loaded yet.</summary>
+	static string DataFolder(string dir) {
 		dir ??= Path.Combine(Path.GetTempPath(), "ludo-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		PlayerLoop.DataPath = dir;
 		Utils.prefs = null;
-		Utils.initializeEncPrefs();
 		return dir;
+	}
+
+	/// <summary>A new data folder with empty prefs.</summary>
+	public static void FreshPrefs() {
+		DataFolder(null);
+		Utils.initializeEncPrefs();
 	}
 
 	/// <summary>A first (or, with the same dir, a returning) start: the menu scene with fresh game statics.</summary>
@@ -55,8 +60,7 @@ public static class Harness
 		RateUs.winCounter = 0;
 		FB.TestReset();
 		StandardPurchasingModule.TestPurchasesSucceed = false;
-		dir = FreshPrefs(dir);
-		Utils.prefs = null;
+		dir = DataFolder(dir);
 		if (!registered) { Scenes.RegisterAll(); registered = true; }
 		Program.fast = true;
 		PlayerLoop.LoadFirstScene("menu");
