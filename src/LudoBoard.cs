@@ -363,6 +363,9 @@ public class LudoBoard : MonoBehaviour, DieDelegate {
 
         // In surround mode pawns are flipped every turn so they face the player whose turn it is.
         if (gameUI.surroundMode) {
+            // setOrientation starts from where a pawn stands: running animations (a captured pawn's
+            // flight home, a shared square's layout) finish first.
+            AnimationController.controller.completeAll();
             foreach (Team team in teamList) {
 
                 team.flipPawns();

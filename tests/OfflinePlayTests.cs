@@ -178,6 +178,17 @@ public class OfflinePlayTests
 		Assert.Equal(21, own[1].path.totalSteps);
 		Assert.Equal(8, other[1].path.totalSteps);
 		Assert.Equal(1, board.current);
+
+		// Seat 1's turn turns the pawns (surround mode): the two on one square stay apart at half size, and
+		// a pawn seat 1 captures ends at its yard position.
+		Assert.Equal(0.5f, own[1].transform.localScale.x);
+		Assert.NotEqual((Vector2)own[1].transform.position, (Vector2)other[1].transform.position);
+		Offline.Roll(board, 6);
+		Offline.Move(other[0]);
+		Offline.Roll(board, 2);
+		Offline.Move(other[0]);
+		Assert.Equal(-1, own[0].path.totalSteps);
+		Assert.Equal((Vector2)board.teamMap[0].initalPawnPositions[0], (Vector2)own[0].transform.localPosition);
 		Harness.NoExceptions();
 	}
 
