@@ -95,6 +95,7 @@ public class GameOverUI : MonoBehaviour, MatchUpdateDelegate {
 		if (coinsWon > 0) {
 			SoundManager.manager.playSfx ("CoinSound");
 			coinsText.text = "YOU'VE WON " + coinsWon + " COINS!";
+			coinWinContainer.SetActive(true);
 
 		} else {
 			coinWinContainer.gameObject.SetActive(false);

@@ -46,6 +46,8 @@ public class OnlinePlayTests
 		b.Room("quit", new Dictionary<string, object>());
 		Harness.Until(() => Board().teamMap[0].status == TeamStatus.Finished && PlayerInfo.myInfo.coins == coins + 475);
 		Assert.Contains("[QUIT]", Harness.Screen);
+		Assert.Contains("YOU WON!", Harness.Screen);
+		Assert.Contains("YOU'VE WON 475 COINS!", Harness.Screen);
 		Assert.Equal(wins + 1, (uint)PlayerInfo.myInfo.wins);
 		Harness.NoExceptions();
 	}
