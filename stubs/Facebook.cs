@@ -1,10 +1,14 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): sign-in, the Graph API and app requests.
-// No Facebook service is reachable here. Login signs in the user the test hooks name (FB.TestUserId,
-// FB.TestUserName) with the token "fbtoken:<id>", which the server stand-in accepts and maps to the
-// social id <id>. Graph calls about "me" answer from what the stand-in holds: the user and
-// FB.TestFriends. Callbacks run at once, on the caller's thread.
+// No Facebook service is reachable here. Login signs in the user the settings name, LUDO_FB_USER
+// (id:Name, else fb_user_1) with the token "fbtoken:<id>", which the server stand-in accepts and maps
+// to the social id <id>; as the SDK, it keeps the login in the player's data folder until FB.LogOut.
+// Graph calls about "me" answer from what the stand-in holds: the user and that user's friends, the
+// setting LUDO_FB_FRIENDS (id:Name,id:Name). Tests may set both through the test hooks (FB.TestUserId,
+// FB.TestUserName, FB.TestFriends). Callbacks run at once, on the caller's thread.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.Json;
 
@@ -90,9 +94,9 @@ namespace Facebook.Unity
 	public static class FB
 	{
 		// Test hooks: who logs in, and the friends the graph call "me/friends" answers with.
-		public static string TestUserId = "fb_user_1";
-		public static string TestUserName = "Facebook User";
-		public static List<(string id, string name)> TestFriends = new List<(string id, string name)>();
+		public static string TestUserId;
+		public static string TestUserName;
+		public static List<(string id, string name)> TestFriends;
 		// Every FB.AppRequest made, in order.
 		public static readonly List<SentAppRequest> TestSentRequests = new List<SentAppRequest>();
 
@@ -103,20 +107,46 @@ namespace Facebook.Unity
 			get { return AccessToken.CurrentAccessToken != null && AccessToken.CurrentAccessToken.ExpirationTime > DateTime.UtcNow; }
 		}
 
-		/// <summary>For tests: back to a fresh app (not initialised, logged out, default user, no friends, no requests).</summary>
+		static FB()
+		{
+			readSettings();
+		}
+
+		/// <summary>For tests: back to a fresh app (not initialised, logged out, the user and friends of the settings, no requests).</summary>
 		public static void TestReset()
 		{
 			IsInitialized = false;
 			AccessToken.CurrentAccessToken = null;
-			TestUserId = "fb_user_1";
-			TestUserName = "Facebook User";
-			TestFriends = new List<(string id, string name)>();
+			readSettings();
 			TestSentRequests.Clear();
+		}
+
+		static void readSettings()
+		{
+			(TestUserId, TestUserName) = people("LUDO_FB_USER", "fb_user_1:Facebook User")[0];
+			TestFriends = people("LUDO_FB_FRIENDS", "");
+		}
+
+		// "id:Name,id:Name" from the setting, or the fallback when it is not set.
+		static List<(string id, string name)> people(string setting, string fallback)
+		{
+			return (Environment.GetEnvironmentVariable(setting) ?? fallback).Split(',', StringSplitOptions.RemoveEmptyEntries)
+				.Select(person => person.Split(':', 2)).Select(p => (p[0].Trim(), p.Length > 1 ? p[1].Trim() : p[0].Trim())).ToList();
+		}
+
+		// The kept login: the user id, then the token's expiry.
+		static string loginFile
+		{
+			get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook_login"); }
 		}
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
 		{
 			IsInitialized = true;
+			if (File.Exists(loginFile)) {
+				string[] kept = File.ReadAllLines(loginFile);
+				AccessToken.CurrentAccessToken = new AccessToken("fbtoken:" + kept[0], kept[0], DateTime.Parse(kept[1], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
+			}
 			if (onInitComplete != null) onInitComplete();
 		}
 
@@ -132,6 +162,7 @@ namespace Facebook.Unity
 			string userId = TestUserId;
 			var token = new AccessToken("fbtoken:" + userId, userId, DateTime.UtcNow.AddDays(60));
 			AccessToken.CurrentAccessToken = token;
+			File.WriteAllLines(loginFile, new[] { userId, token.ExpirationTime.ToString("o") });
 			if (callback != null) callback(new Result { AccessToken = token });
 		}
 
@@ -139,6 +170,7 @@ namespace Facebook.Unity
 		{
 			requireInit();
 			AccessToken.CurrentAccessToken = null;
+			File.Delete(loginFile);
 		}
 
 		/// <summary>Graph API reads of "me", with ?fields=id,name,friends (id and name when no fields are asked).</summary>
@@ -164,6 +196,7 @@ namespace Facebook.Unity
 					to = to == null ? new List<string>() : to.ToList()
 				};
 				TestSentRequests.Add(sent);
+				Console.WriteLine("AppRequest: " + message);
 				result = Result.ok(new Dictionary<string, object> { { "request", sent.requestId }, { "to", sent.to } });
 			}
 			if (callback != null) callback(result);

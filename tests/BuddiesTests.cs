@@ -13,7 +13,7 @@ public class BuddiesTests
 	[Fact]
 	public void BuddiesJob()
 	{
-		Harness.Boot();
+		string dir = Harness.Boot();
 		string s = Guid.NewGuid().ToString("N").Substring(0, 8), me = "Ann" + s, bob = "Bob" + s;
 		FB.TestUserId = "fa" + s;
 		FB.TestFriends = new List<(string id, string name)> { ("fb" + s, "Bob Social"), ("fx" + s, "Never Played") };
@@ -53,6 +53,7 @@ public class BuddiesTests
 		Harness.Until(() => Harness.Shows("FACEBOOK FRIENDS") && Harness.Shows("INVITE NOW!"));
 		Assert.Contains("SUCCESS!", Harness.Screen);
 		Assert.Contains("<size=41>" + bob + "</size>", Harness.Screen);
+		Assert.Contains("BuddiesList/BuddyUI(Clone)/AcceptButton \"ADD\"", Harness.Screen);
 		Click("\"INVITE\"");
 		Assert.Single(FB.TestSentRequests);
 
@@ -79,6 +80,15 @@ public class BuddiesTests
 		Click("buddies.10");
 		Assert.Equal(10, BuddiesUI.maxBuddies);
 		Assert.Contains("\"10 BUDDY SLOTS LEFT\"", Harness.Screen);
+		Harness.NoExceptions();
+
+		// The next start keeps the Facebook login and reaches the menu.
+		Harness.Boot(dir);
+		Harness.Until(() => PlayerInfo.myInfo != null);
+		Harness.Frames(5);
+		Assert.False(Program.Find("Canvas/ConnectPanel").activeSelf);
+		Harness.Run("click Canvas/MyInfoContainer/ProfileButton");
+		Assert.DoesNotContain("CONNECT TO FACEBOOK", Harness.Screen);
 		Harness.NoExceptions();
 		other.client.close();
 	}

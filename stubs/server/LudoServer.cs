@@ -274,7 +274,8 @@ namespace LudoServerStub
             c.player = p;
             p.coins += c.usage;
             c.usage = 0;
-            if (ps["fb_friends"] is JArray friends) p.fbFriends = friends.Select(t => (string)t).ToList();
+            // The social friends are only the ids this client sent since it signed in.
+            p.fbFriends = ps["fb_friends"] is JArray friends ? friends.Select(t => (string)t).ToList() : new List<string>();
         }
 
         void Register(Conn c, JObject ps)
