@@ -174,8 +174,9 @@ public static class Scenes
         }
         if (pawn != null) return;
 
-        // Pawn: sprite, shield and glow, a trail, and a collider for taps.
+        // Pawn: sprite, shield and glow, a trail, and a collider for taps, on the UI layer the shield pick casts at.
         pawn = PlayerLoop.NewPrefab("Pawn");
+        pawn.layer = LayerMask.NameToLayer("UI");
         var pc = pawn.AddComponent<Pawn>();
         pc.spriteRenderer = pawn.AddComponent<SpriteRenderer>();
         pawn.AddComponent<TrailRenderer>();

@@ -186,6 +186,7 @@ public class BuddiesUI : MonoBehaviour
         List<JToken> pendingObjects = json.GetValue("pending").ToObject<List<JToken>>();
         List<JToken> sentObjects = json.GetValue("sent").ToObject<List<JToken>>();
 
+        int oldBuddiesCount = userBuddies.Count;
         userBuddies.Clear();
         pendingBuddies.Clear();
         sentList.Clear();
@@ -216,9 +217,8 @@ public class BuddiesUI : MonoBehaviour
         }
 
         Threading.threading.addForegroundTask(new Task(() => {
-            // userBuddies was filled from newBuddiesObjects just above, so this difference is 0
-            // when it runs.
-            GAnalytics.buddiesAddAnalytics(Mathf.Abs(newBuddiesObjects.Count - userBuddies.Count), "server");
+            // The change against the list this reply replaced.
+            GAnalytics.buddiesAddAnalytics(Mathf.Abs(newBuddiesObjects.Count - oldBuddiesCount), "server");
         }));
     }
 
@@ -233,8 +233,8 @@ public class BuddiesUI : MonoBehaviour
 
     public void setBuddiesUI()
     {
-        // Old rows are destroyed first; Destroy takes effect at frame end, so childCount checks
-        // below can still count them.
+        // Old rows are destroyed and detached first, so the childCount checks below count only new
+        // rows.
         UpdateBuddiesSlots();
         clearUI(buddiesParent);
         clearUI(pendingParent);
@@ -262,9 +262,8 @@ public class BuddiesUI : MonoBehaviour
         {
             BuddyUI UI = Instantiate(buddyUIPrefab, buddiesParent);
             string buddyId = nonPlayFBBuddies[i];
-            // Throws if the server lists an id that the last social-network friend load did not
-            // return.
-            string buddyName = fbFriendList[buddyId];
+            // An id that the last social-network friend load did not return is shown by its id.
+            string buddyName = fbFriendList.GetValueOrDefault(buddyId, buddyId);
             UI.SetInfo(buddyName, buddyId);
         }
 
@@ -475,6 +474,8 @@ public class BuddiesUI : MonoBehaviour
         {
             Destroy(child.gameObject);
         }
+        // Destroy takes effect at frame end; detached, the old rows no longer count as children.
+        parentObj.DetachChildren();
     }
 
     public static void AddBuddySlots(int updateSlots)

@@ -111,7 +111,9 @@ public class Die : MonoBehaviour {
 		} else {
 			transform.localScale = Vector3.MoveTowards(transform.localScale, finalScale, 10 * Time.deltaTime);
 		}
-		transform.Rotate(new Vector3(speed * Time.deltaTime, speed * Time.deltaTime, 0));
+		// The final face, once set, stays: the wait phase does not spin.
+		if (animPhase < 2)
+			transform.Rotate(new Vector3(speed * Time.deltaTime, speed * Time.deltaTime, 0));
 
 		// Phase 2 is never downgraded: the value 1 is set only while phase is below 2.
 		if (animPhase < 2 && timeSinceAnimation >= animationTime) {

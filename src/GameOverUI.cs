@@ -151,6 +151,7 @@ public class GameOverUI : MonoBehaviour, MatchUpdateDelegate {
 	}
 
 	public void roomStartedFailed(){
+		this.game = null;
 	}
 
 	public void addedPlayer(PlayerInfo info){}

@@ -78,7 +78,7 @@ public class HumanTeam : Team
     private void raycastForImmunity(Vector2 point)
     {
         RaycastHit hit;
-        if (Physics.Raycast(Camera.main.ScreenPointToRay(point), out hit, 50f, LayerMask.NameToLayer("UI")))
+        if (Physics.Raycast(Camera.main.ScreenPointToRay(point), out hit, 50f, 1 << LayerMask.NameToLayer("UI")))
         {
             Pawn pawn = hit.transform.GetComponent<Pawn>();
             // Only own pawns that have not reached the end and can still move may get the shield.

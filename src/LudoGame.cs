@@ -142,8 +142,9 @@ public class LudoGame {
 	}
 
 	public void requesthigherNumbers(Team team){
-		// Only the local player's own team may request the powerup, and only once.
-		if (team.higherNumbersActivated || team.teamInfo.uuid != PlayerInfo.myInfo.uuid)
+		// Only the local player's own team may request the powerup, and only once; offline teams have
+		// no uuid, and the board hands in its hero team.
+		if (team.higherNumbersActivated || (this.gameType == GameType.OnlineMultiplayer && team.teamInfo.uuid != PlayerInfo.myInfo.uuid))
 			return;
 		
 		else if (this.gameType == GameType.OnlineMultiplayer) {
@@ -155,7 +156,7 @@ public class LudoGame {
 	}
 
 	public void requestImmunity(Team team, int index){
-		if (team.teamInfo.uuid != PlayerInfo.myInfo.uuid)
+		if (this.gameType == GameType.OnlineMultiplayer && team.teamInfo.uuid != PlayerInfo.myInfo.uuid)
 			return;
 
 		else if (this.gameType == GameType.OnlineMultiplayer) {

@@ -376,11 +376,13 @@ public class Pawn : MonoBehaviour, AnimationCompletion {
 
     // rescale this pawn and remove adjustment necessary to place it in grid
     public void rescale(bool animated) {
+        // A flipped board keeps the pawn mirrored, as setOrientation and shrink do.
+        Vector3 scale = team.board.isFlipped() ? new Vector3(1, -1, 1) : Vector3.one;
         if (animated) {
-            AnimationController.controller.addScaleAnimationFor(transform, Vector3.one, 10f, null);
+            AnimationController.controller.addScaleAnimationFor(transform, scale, 10f, null);
             AnimationController.controller.addMovementAnimationFor(transform, originalPosition, 10f, null, Space.Self);
         } else {
-            transform.localScale = Vector3.one;
+            transform.localScale = scale;
             transform.localPosition = originalPosition;
         }
         hasShrunk = false;

@@ -265,16 +265,16 @@ public class Team : MonoBehaviour
     public virtual void setTurnStart()
     {
         currentNum = -1;
-        // Each turn start spends one of the higherChanceCount boosted turns; after the fifth turn
-        // start the boost turns off.
+        // Each turn start spends one of the higherChanceCount boosted turns; the turn start after
+        // the fifth turns the boost off.
+        if (higherNumbersActivated && higherNumbersLeft <= 0)
+        {
+            deactivatehigherNumbers();
+        }
         if (higherNumbersActivated)
         {
             board.die.showhigherNumbers();
             higherNumbersLeft--;
-            if (higherNumbersLeft <= 0)
-            {
-                deactivatehigherNumbers();
-            }
         }
         else
         {

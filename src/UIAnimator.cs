@@ -157,11 +157,10 @@ public class UIAnimator : MonoBehaviour, AnimationCompletion {
 					var width = Mathf.Abs(animation.transform.rect.width) * canvasScale;
 					otherPosition.x = width + halfWidth;
 
-					// Speed uses the right-side distance; sign flipping afterwards keeps it
-					// positive either way.
-					speed = Mathf.Abs(otherPosition.x - originalPosition.x)/d;
-
 					if (animation.animation == UIAnimationType.FromLeft) otherPosition.x = -otherPosition.x;
+
+					// Speed uses the distance on the side the element slides from.
+					speed = Mathf.Abs(otherPosition.x - originalPosition.x)/d;
 				}
 				else if(animation.animation == UIAnimationType.FromTop || animation.animation == UIAnimationType.FromBottom) {
 					var height = Mathf.Abs(animation.transform.rect.height) * canvasScale;

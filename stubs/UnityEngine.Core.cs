@@ -377,6 +377,8 @@ namespace UnityEngine
 
         public void SetParent(Transform p) => SetParent(p, true);
 
+        public void DetachChildren() { foreach (var ch in m_Children.ToArray()) ch.SetParent(null); }
+
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == m_Parent) return;

@@ -80,6 +80,13 @@ public class BuddiesTests
 		Click("buddies.10");
 		Assert.Equal(10, BuddiesUI.maxBuddies);
 		Assert.Contains("\"10 BUDDY SLOTS LEFT\"", Harness.Screen);
+
+		// A reply that lists a social id the last friend load did not return still builds every row.
+		UnityEngine.Object.FindObjectOfType<BuddiesUI>().readData(LBClientResult.OK, new JObject { ["list"] = new JArray(), ["sent"] = new JArray(),
+			["pending"] = new JArray { new JArray(bob, 1000, 0, 0, 0, 9, "ppIndex1") }, ["max_buddies"] = 10, ["playing_fb"] = new JArray(), ["non_playing_fb"] = new JArray("fz" + s) });
+		Harness.Frames(2);
+		Assert.Contains("PendingList/BuddyUI(Clone)/AcceptButton", Harness.Screen);
+		Assert.Contains("CounterObj/Text \"1\"", Harness.Screen);
 		Harness.NoExceptions();
 
 		// The next start keeps the Facebook login and reaches the menu.

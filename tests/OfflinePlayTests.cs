@@ -130,6 +130,8 @@ public class OfflinePlayTests
 
 		Offline.Roll(board, 4);
 		Assert.Equal(2, board.current);
+		// The die stopped on the rolled face (4 is turned 180 degrees about x).
+		Assert.True(Mathf.Abs(Quaternion.Dot(Quaternion.Euler(180, 0, 0), board.die.transform.rotation)) > 0.9999f, board.die.transform.eulerAngles.ToString());
 		Offline.Roll(board, 5);
 		Assert.Equal(0, board.current);
 
@@ -147,6 +149,32 @@ public class OfflinePlayTests
 		Offline.Roll(board, 2);
 		Assert.Equal(2, own[0].path.totalSteps);
 		Assert.Equal(2, board.current);
+		Harness.NoExceptions();
+	}
+
+	[Fact]
+	public void OfflinePowerupsShieldTheTappedPawnAndBoostTheNextFiveTurnsOfTheirOwn()
+	{
+		Harness.Boot();
+		Harness.Register(Harness.UniqueName("pw"));
+		var board = Offline.Load("{'current': 0, 'team_0': [5, -1, -1, -1], 'team_2': [-1, -1, -1, -1]}");
+		Team hero = board.teamMap[0];
+		// The panel's own handlers, the panel opened as its (hidden) button does; the pawn is picked by a tap.
+		Harness.Run("call GameUI powerupsButtonPressed");
+		Harness.Run("call GameUI requestImmunity");
+		Offline.Tap(hero.players[0].transform.position);
+		Assert.True(hero.players[0].isImmune);
+		Harness.Run("call GameUI powerupsButtonPressed");
+		Harness.Run("call GameUI requesthigherNumbers");
+		Assert.True(hero.higherNumbersActivated);
+
+		for (int turn = 1; turn <= 6; turn++) {
+			Offline.Roll(board, 1);
+			Offline.Roll(board, 1);
+			Assert.Equal(0, board.current);
+			Assert.Equal(turn <= 5, hero.higherNumbersActivated);
+			Assert.Equal(turn <= 5, Program.Find("DieEffect").activeSelf);
+		}
 		Harness.NoExceptions();
 	}
 
