@@ -461,7 +461,7 @@ public class GameUI : MonoBehaviour, MatchUpdateDelegate
     {
         // The arrow shows on the local team's turn, or on any turn in local multiplayer, while the
         // turn timer runs and no pawn move is pending.
-        if (board.current == 0 || board.gameLogic.gameType == GameType.LocalMultiplayer)
+        if (board.current == LudoBoard.heroIndex || board.gameLogic.gameType == GameType.LocalMultiplayer)
         {
             if (board.isTiming())
             {
@@ -539,11 +539,11 @@ public class GameUI : MonoBehaviour, MatchUpdateDelegate
 		// A finished offline game clears its saved state so it is not offered again.
 		if (board.gameLogic.gameType == GameType.Singleplayer)
 		{
-			Utils.prefs.set("sp_game", null);
+			Utils.prefs.set(LudoBoard.singleplayerGameKey, null);
 		}
 		else if (board.gameLogic.gameType == GameType.LocalMultiplayer)
 		{
-			Utils.prefs.set("lm_game", null);
+			Utils.prefs.set(LudoBoard.localMultiplayerGameKey, null);
 		}
 
 		gameOverPanel.set(playerPosition, coins, PlayerInfo.myInfo, board);
@@ -567,7 +567,7 @@ public class GameUI : MonoBehaviour, MatchUpdateDelegate
         string message = "SURE YOU WANT TO LEAVE?";
         // The loss warning applies only to an online match already under way while the local team
         // is still playing.
-        if (board.gameLogic != null && board.gameLogic.gameType == GameType.OnlineMultiplayer && board.gameLogic.matchStarted && board.teamMap[0].status == TeamStatus.Playing)
+        if (board.gameLogic != null && board.gameLogic.gameType == GameType.OnlineMultiplayer && board.gameLogic.matchStarted && board.teamMap[LudoBoard.heroIndex].status == TeamStatus.Playing)
         {
             message = "LEAVING NOW WILL RESULT IN A LOSS!";
         }
@@ -632,7 +632,7 @@ public class GameUI : MonoBehaviour, MatchUpdateDelegate
         }
 
         Message message = Message.messages[index];
-        Team myTeam = board.teamMap[0];
+        Team myTeam = board.teamMap[LudoBoard.heroIndex];
         // Free messages always pass this check since the cost is 0.
         bool canAfford = PlayerInfo.myInfo.coins >= message.cost;
         // Coins are taken only when nothing is already showing for this team, so a message that
@@ -659,7 +659,7 @@ public class GameUI : MonoBehaviour, MatchUpdateDelegate
 
     public void sendTextMessage(string message, int cost)
     {
-        Team myTeam = board.teamMap[0]; 
+        Team myTeam = board.teamMap[LudoBoard.heroIndex]; 
         // Only one message per team at a time; empty text is never sent.
         if (myTeam.showingMessage() || string.IsNullOrEmpty(message)) return;
 
@@ -784,7 +784,7 @@ public class GameUI : MonoBehaviour, MatchUpdateDelegate
         if (board.gameLogic.gameType == GameType.Singleplayer)
         {
             if (teamsDoneCount == 0) { 
-                gameInfoText.text = "Win and get " + 250u + "~!";
+                gameInfoText.text = "Win and get " + LudoBoard.coinsForSingleplayerGameWin + "~!";
             }
             else
             {

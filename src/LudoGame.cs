@@ -183,9 +183,9 @@ public class LudoGame {
 		isRepeatTurn = false;
 		uint coinsWon = 0;
 		//winning team
-		if (board.gameLogic.gameType == GameType.Singleplayer && team.index == 0 && board.teamsEnded().Count == 0)
+		if (board.gameLogic.gameType == GameType.Singleplayer && team.index == LudoBoard.heroIndex && board.teamsEnded().Count == 0)
 		{
-			coinsWon = 250;
+			coinsWon = LudoBoard.coinsForSingleplayerGameWin;
 			PlayerInfo.myInfo.coins += coinsWon;
 			int games_won = Utils.prefs.get<int>("cg_games_won", 0);
 			games_won++;
@@ -201,7 +201,7 @@ public class LudoGame {
 		// Online, only seat 0 (always the local player after receivedMatchInfo) may send moves;
 		// returning false tells the caller the move was refused.
 		if (this.gameType == GameType.OnlineMultiplayer) {
-			if (team.index != 0)
+			if (team.index != LudoBoard.heroIndex)
 				return false;
 
 			var parameters = new Dictionary<string, object> ();
@@ -218,7 +218,7 @@ public class LudoGame {
 
 	public virtual void didGenerateNum(Team team, int num){
 		if (this.gameType == GameType.OnlineMultiplayer) {
-			if(team.index == 0){
+			if(team.index == LudoBoard.heroIndex){
 				var parameters = new Dictionary<string, object> ();
 				parameters ["number"] = num;
 				this.sendMessage ("rolled_die", parameters);
@@ -368,7 +368,7 @@ public class LudoGame {
 			// Colors are counted from the chosen color by the rotated seat, so the local player
 			// always gets the color they picked.
 			int color = DirectionInstruction.next (selectedColorIndex, index);
-			TeamInfo tm = new TeamInfo (team.Key, index, color, index == 0 ? TeamType.Human : TeamType.Remote);
+			TeamInfo tm = new TeamInfo (team.Key, index, color, index == LudoBoard.heroIndex ? TeamType.Human : TeamType.Remote);
 			teams[cnt] = tm;
 			cnt++;
 		}

@@ -295,13 +295,13 @@ public class MainUI : MonoBehaviour
 	public void openComputerPanel(UIAnimator animator)
 	{
 		UniAds.shared.showAd("banner", AdShowParameters.TopBanner);
-		openPanel(animator, "sp_game");
+		openPanel(animator, LudoBoard.singleplayerGameKey);
 	}
 
 	public void openLocalMultiplayerPanel(UIAnimator animator)
 	{
 		UniAds.shared.showAd("banner", AdShowParameters.TopBanner);
-		openPanel(animator, "lm_game");
+		openPanel(animator, LudoBoard.localMultiplayerGameKey);
 	}
 
 	public void openSettingPanel(UIAnimator animator)

@@ -171,7 +171,7 @@ public class Team : MonoBehaviour
 
     public void pawnReachedEnd()
     {
-        if (index is 0 && board.gameLogic.gameType != GameType.LocalMultiplayer)
+        if (index == LudoBoard.heroIndex && board.gameLogic.gameType != GameType.LocalMultiplayer)
         {
             board.runPawnReachedHomeAnimation();
         }
