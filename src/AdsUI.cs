@@ -61,8 +61,7 @@ public class AdsUI : MonoBehaviour
             var timeLeft = new System.TimeSpan(MiscPlayerData.adWatchTimerEndTime.Ticks - System.DateTime.UtcNow.Ticks);
             // Hours field only shows 0..23; adIntervalHours of 24 or more would show a wrapped
             // value.
-            string _time = $"{timeLeft.Hours.ToString("00")}:{timeLeft.Minutes.ToString("00")}:{timeLeft.Seconds.ToString("00")}";
-            infoText.text = _time;
+            infoText.text = $"{timeLeft.Hours.ToString("00")}:{timeLeft.Minutes.ToString("00")}:{timeLeft.Seconds.ToString("00")}";
             // The countdown ends itself when it passes zero, restoring adsLeft to maxAds, which
             // also stops the startTimer loop.
             if (timeLeft.Ticks <= 0)

@@ -82,7 +82,7 @@ public class BuddyUI : MonoBehaviour
         acceptButton.gameObject.SetActive(true);
         acceptButton.transform.GetChild(0).GetComponent<Text>().text = "INVITE";
         bgImage.color = fbColor;
-        PPLoader.loader.download(Utils.ppUrlForFBUser(fbId), texture => playerImage.sprite = texture);
+        PPLoader.loader.download(Utils.ppUrlForFBUser(fbId), sprite => playerImage.sprite = sprite);
     }
 
     public void ShowBuddyInfo()

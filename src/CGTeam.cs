@@ -9,8 +9,8 @@ public class CGTeam : Team {
 			// setup ui
 			playerUI.setName("COMPUTER", "A MACHINE");
 			// Picks one of the last two avatars; Random.Range with ints excludes the upper bound.
-			int a = Random.Range(PPLoader.loader.avatarImages.Length - 2, PPLoader.loader.avatarImages.Length);
-			playerUI.profilePicture.sprite = PPLoader.loader.avatarImages[a];
+			int avatarIndex = Random.Range(PPLoader.loader.avatarImages.Length - 2, PPLoader.loader.avatarImages.Length);
+			playerUI.profilePicture.sprite = PPLoader.loader.avatarImages[avatarIndex];
 		}
 
 	void Update () {

@@ -66,9 +66,9 @@ public enum RegistrationType
                 // Facebook picture.
                 ppUrl = Utils.ppUrlForFBUser(fbId);
 
-                PPLoader.loader.download(ppUrl, (Sprite texture) =>
+                PPLoader.loader.download(ppUrl, (Sprite sprite) =>
                 {
-                    playerAvatarImage.sprite = texture;
+                    playerAvatarImage.sprite = sprite;
                 });
 
             });
@@ -199,11 +199,9 @@ public enum RegistrationType
             // Resets the avatar and toggles to index 0 so a new attempt starts from defaults.
             OnChangeAvatar(0);
 
-            int count = 0;
-
             for (int i = 0; i < toggles.Length; i++)
             {
-                toggles[i].isOn = i == count;
+                toggles[i].isOn = i == 0;
             }
 
 

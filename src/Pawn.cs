@@ -213,10 +213,10 @@ public class Pawn : MonoBehaviour, AnimationCompletion {
             }
         } else {
             int presentSteps = path.totalSteps;
-            Vector3[] paths = path.movementsFor(steps, true);
+            Vector3[] movements = path.movementsFor(steps, true);
 
             // No movement means the path was already used up, so the turn passes on right away.
-            if (paths.Length == 0) {
+            if (movements.Length == 0) {
                 team.board.moveOnToNextTeam();
             }
             else {
@@ -230,17 +230,16 @@ public class Pawn : MonoBehaviour, AnimationCompletion {
                     startPos = transform.localPosition;
                 }
 
-                Transform t = transform;
                 Vector3 newPos = startPos;
 
                 team.board.stopTimer(); //timer should be stopped here, not shifted to teams
 
-                for (int i = 0; i < paths.Length; i++) {
-                    newPos = newPos + paths[i];
+                for (int i = 0; i < movements.Length; i++) {
+                    newPos = newPos + movements[i];
                     newPos.z = getZ(newPos.y);
                     // Only the last leg gets this pawn as callback, so completed runs once, when
                     // the whole move ends.
-                    AnimationController.controller.addMovementAnimationFor(t, newPos, speed, (i == paths.Length - 1 ? this : null), Space.Self);
+                    AnimationController.controller.addMovementAnimationFor(transform, newPos, speed, (i == movements.Length - 1 ? this : null), Space.Self);
                 }
             }
         }
@@ -399,10 +398,10 @@ public class Pawn : MonoBehaviour, AnimationCompletion {
         int steps = path.totalSteps;
         path.reset();
 
-        Vector3[] paths = path.movementsFor(steps, false);
+        Vector3[] movements = path.movementsFor(steps, false);
         Vector3 pos = transform.localPosition;
-        for (int i = paths.Length - 1; i >= 0; i--) {
-            pos -= paths[i];
+        for (int i = movements.Length - 1; i >= 0; i--) {
+            pos -= movements[i];
             AnimationController.controller.addMovementAnimationFor(transform, pos, speed * 4, null, Space.Self);
         }
         AnimationController.controller.addMovementAnimationFor(transform, team.initalPawnPositions[index], speed * 4, null, Space.Self);

@@ -21,7 +21,7 @@ public class PlayerUI : MonoBehaviour {
 
     [HideInInspector]
     public Team team;
-    private Color sColor;
+    private Color teamColor;
     private Image image;
     private Image[] chanceFills;
 
@@ -108,7 +108,7 @@ public class PlayerUI : MonoBehaviour {
     /// </summary>
     public void setup()
     {
-        sColor = team.color.uiColor;
+        teamColor = team.color.uiColor;
         float angle = Utils.angleOffset(team.index);
         cover = team.transform.Find("Cover").GetComponent<SpriteRenderer>();
         cover.transform.RotateAround(team.board.transform.position, Vector3.forward, angle);
@@ -116,11 +116,11 @@ public class PlayerUI : MonoBehaviour {
         positionBG.transform.RotateAround(team.board.transform.position, Vector3.forward, angle);
         // Resets the badge rotation after the orbit so its text stays upright.
         positionBG.transform.eulerAngles = Vector3.zero;
-        coverFlashColors[0] = MUtils.multiplied(sColor, 1.2f);
+        coverFlashColors[0] = MUtils.multiplied(teamColor, 1.2f);
         coverFlashColors[1] = MUtils.multiplied(coverFlashColors[0], 0.6f);
-        fill.transform.parent.GetComponent<Image>().color = sColor;
-        pawnColor.color = sColor;
-        text.color = sColor;
+        fill.transform.parent.GetComponent<Image>().color = teamColor;
+        pawnColor.color = teamColor;
+        text.color = teamColor;
         RectTransform chanceContainer = transform.Find("ChanceMeter").GetComponent<RectTransform>();
         GameObject chanceSample = chanceContainer.Find("Image").gameObject;
         if (team.board.gameLogic.chancesEnabled())
@@ -131,7 +131,7 @@ public class PlayerUI : MonoBehaviour {
             {
                 RectTransform chance = GameObject.Instantiate(chanceSample, chanceContainer).GetComponent<RectTransform>();
                 chanceFills[i] = chance.Find("Fill").GetComponent<Image>();
-                chanceFills[i].color = MUtils.multiplied(sColor, 0.9f);
+                chanceFills[i].color = MUtils.multiplied(teamColor, 0.9f);
             }
         }
         // The sample chance image is always destroyed, so with chances off the meter has no
@@ -166,12 +166,12 @@ public class PlayerUI : MonoBehaviour {
                 {
                     fill.enabled = true;
                 }
-                float timelefttime = team.board.timeLeftProgress();
+                float turnProgress = team.board.timeLeftProgress();
                 // -1 means no timer value is available; the fill stays as it is for that frame.
-                if (timelefttime.Equals(-1))
+                if (turnProgress.Equals(-1))
                     return;
                 // Once 70% of the turn time has passed, the timer flashes between two reds.
-                if (timelefttime >= 0.7f)
+                if (turnProgress >= 0.7f)
                 {
                     fill.color = Color.Lerp(timerFlashColors[1], timerFlashColors[2], Mathf.PingPong(Time.time * speed, 1));
                 }
@@ -180,7 +180,7 @@ public class PlayerUI : MonoBehaviour {
                     fill.color = timerFlashColors[0];
                 }
                 // The fill shrinks as time runs out.
-                fill.fillAmount = 1 - timelefttime;
+                fill.fillAmount = 1 - turnProgress;
             }
         }
     }
@@ -204,11 +204,11 @@ public class PlayerUI : MonoBehaviour {
 
     public void showMessage(string message)
     {
-        Text sText = speechBubble.transform.GetChild(0).GetComponent<Text>();
-        sText.text = message;
+        Text bubbleText = speechBubble.transform.GetChild(0).GetComponent<Text>();
+        bubbleText.text = message;
         RectTransform rt = speechBubble.GetComponent<RectTransform>();
         // Sized to the text width plus 20 units of padding.
-        rt.sizeDelta = new Vector2((sText.preferredWidth + 20), rt.sizeDelta.y);
+        rt.sizeDelta = new Vector2((bubbleText.preferredWidth + 20), rt.sizeDelta.y);
         // Each call starts a new timer, so an earlier timer can hide a newer message before its 4
         // seconds.
         StartCoroutine(messageTimeout());
@@ -217,9 +217,7 @@ public class PlayerUI : MonoBehaviour {
     public void setName(string uName, string eText)
     {
         playerName = uName;
-        string stringColor = ColorUtility.ToHtmlStringRGB(sColor);
-        string fullText = uName + "<color=#a09cff><size=14>\n" + eText + "</size></color>";
-        text.text = fullText;
+        text.text = uName + "<color=#a09cff><size=14>\n" + eText + "</size></color>";
     }
 
     public void setPositionText(int i)

@@ -77,8 +77,8 @@ public class Team : MonoBehaviour
         {
             var p = Instantiate(playerPrefab, Vector3.zero, playerPrefab.transform.rotation, transform);
             var v = initalPawnPositions[i];
-            // z of -2 places pawns in front of the board along the camera axis.
-            v.z = -2;
+            // playerZ places pawns in front of the board along the camera axis.
+            v.z = Pawn.playerZ;
             p.transform.localPosition = v;
             p.index = i;
             p.setupAs(this);
@@ -333,12 +333,12 @@ public class Team : MonoBehaviour
             // skipped in the capture search.
             if (p.path.totalSteps + currentNum <= 50)
             {
-                var arr = board.playersAtPosition(p.path.totalSteps + currentNum, index);
-                foreach (var a in arr)
+                var occupants = board.playersAtPosition(p.path.totalSteps + currentNum, index);
+                foreach (var occupant in occupants)
                 {
                     // A capture needs a pawn of another team that is neither immune nor on a safe
                     // zone; the first such target found wins and ends the turn.
-                    if (a.team.index != index && !a.isImmune && !a.path.isOnSafeZone())
+                    if (occupant.team.index != index && !occupant.isImmune && !occupant.path.isOnSafeZone())
                     {
                         p.tryMove(currentNum, true);
                         return;
@@ -402,16 +402,16 @@ public class Team : MonoBehaviour
 
     public List<Pawn> playersAtPosition(int steps)
     {
-        var a = new List<Pawn>();
+        var pawns = new List<Pawn>();
         foreach (var pawn in players)
         {
             if (pawn.isMovementActive() && pawn.path.totalSteps == steps)
             {
-                a.Add(pawn);
+                pawns.Add(pawn);
             }
         }
 
-        return a;
+        return pawns;
     }
 
     public static bool isInRange(Vector2 pos, Vector2 rectPos, float radius = 0.55f)

@@ -29,7 +29,7 @@ public class UIAnimator : MonoBehaviour, AnimationCompletion {
 	public Task willOpenCallback;
 	public Task didFinishClosing;
 
-	bool setOPs;
+	bool originalValuesSet;
 
 	int animationsClosed;
 
@@ -57,7 +57,7 @@ public class UIAnimator : MonoBehaviour, AnimationCompletion {
 	/// new rest value.
 	/// </summary>
 	void setOriginalPositions() {
-		if (!setOPs) {
+		if (!originalValuesSet) {
 			for (int i = 0; i < animations.Length; i++) {
 				if (animations[i].animation == UIAnimationType.ScaleUp) {
 					animations[i].originalValue = animations[i].transform.localScale;
@@ -71,7 +71,7 @@ public class UIAnimator : MonoBehaviour, AnimationCompletion {
 					animations[i].originalValue = animations[i].transform.position;
 				}
 			}
-			setOPs = true;
+			originalValuesSet = true;
 		}
 	}
 

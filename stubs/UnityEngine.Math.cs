@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine): value types and maths — Vector2/3, Quaternion,
-// Color/Color32, Rect, Bounds, Ray, Mathf, Random, ColorUtility. Same conventions as Unity
+// Color/Color32, Rect, Bounds, Ray, Mathf, Random. Same conventions as Unity
 // (approximate == on vectors, Euler order Z then X then Y, degrees).
 using System;
 using System.Globalization;
@@ -188,15 +188,6 @@ namespace UnityEngine
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 
         public override string ToString() => string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a);
-    }
-
-    public static class ColorUtility
-    {
-        public static string ToHtmlStringRGB(Color color)
-        {
-            Color32 c = color;
-            return string.Format("{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b);
-        }
     }
 
     public struct Rect
