@@ -47,18 +47,18 @@ public class BetTierData
 
     public static void tryLoadData()
     {
-        JToken jtoken = Utils.prefs.get<JToken>("bet_data");
-        if (jtoken != null)
-            load(jtoken);
+        JToken json = Utils.prefs.get<JToken>("bet_data");
+        if (json != null)
+            load(json);
     }
 
     /// <summary>
     /// Entries with the same key replace earlier ones; the raw JSON is stored in prefs so
     /// tryLoadData can restore it.
     /// </summary>
-    public static void load(JToken jtoken)
+    public static void load(JToken json)
     {
-        Dictionary<string, JObject> allTiersJson = jtoken.ToObject<Dictionary<string, JObject>>();
+        Dictionary<string, JObject> allTiersJson = json.ToObject<Dictionary<string, JObject>>();
         foreach (var item in allTiersJson)
         {
             int key = Int32.Parse(item.Key);
@@ -66,7 +66,7 @@ public class BetTierData
             data[key] = value;
         }
         //store
-        Utils.prefs.set("bet_data", jtoken);
+        Utils.prefs.set("bet_data", json);
     }
 
 

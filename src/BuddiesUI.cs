@@ -42,10 +42,10 @@ public class BuddiesUI : MonoBehaviour
     private struct FbNonPlaying
     {
         public string id, name;
-        public FbNonPlaying(string x, string y)
+        public FbNonPlaying(string id, string name)
         {
-            id = x;
-            name = y;
+            this.id = id;
+            this.name = name;
         }
     }
 
@@ -260,11 +260,11 @@ public class BuddiesUI : MonoBehaviour
 
         for (int i = 0; i < nonPlayFBBuddies.Count; i++)
         {
-            BuddyUI UI = Instantiate(buddyUIPrefab, buddiesParent);
+            BuddyUI buddyUI = Instantiate(buddyUIPrefab, buddiesParent);
             string buddyId = nonPlayFBBuddies[i];
             // An id that the last social-network friend load did not return is shown by its id.
             string buddyName = fbFriendList.GetValueOrDefault(buddyId, buddyId);
-            UI.SetInfo(buddyName, buddyId);
+            buddyUI.SetInfo(buddyName, buddyId);
         }
 
         infoText.SetActive(buddiesParent.childCount == 0);
@@ -492,8 +492,8 @@ public class BuddiesUI : MonoBehaviour
     {
         // Example: 10 slots and 7 friends shows "3 BUDDY SLOTS LEFT", assuming the suffix helper
         // pluralises.
-        int oneLeft = maxBuddies - userBuddies.Count;
-        buddiesSlotsText.text = "" + oneLeft + " BUDDY SLOT" + MUtils.suffixForQuantity(oneLeft) + " LEFT";
+        int slotsLeft = maxBuddies - userBuddies.Count;
+        buddiesSlotsText.text = "" + slotsLeft + " BUDDY SLOT" + MUtils.suffixForQuantity(slotsLeft) + " LEFT";
     }
 
     public void BuyBuddySlots()

@@ -93,8 +93,8 @@ public class ChallengePopupUI : MonoBehaviour
 
     public ChallengeMultiplayerUI newChallengeMultiplayerUI()
     {
-        ChallengeMultiplayerUI object1 = Instantiate(challengeUIPrefab, FindObjectOfType<Canvas>().transform);
-        object1.GetComponent<UIAnimator>().open();
-        return object1;
+        ChallengeMultiplayerUI challengeUI = Instantiate(challengeUIPrefab, FindObjectOfType<Canvas>().transform);
+        challengeUI.GetComponent<UIAnimator>().open();
+        return challengeUI;
     }
 }

@@ -112,11 +112,11 @@ public class EditPPUI : MonoBehaviour
         // changed.
         if (!string.IsNullOrEmpty(this.ppUrl))
         {
-            Dictionary<string, object> dic = new Dictionary<string, object>();
-            dic["pp_url"] = this.ppUrl;
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+            parameters["pp_url"] = this.ppUrl;
             LBClient.universal.setCustomErrorHandles();
 
-            LBClient.universal.sendData("update_pp", dic);
+            LBClient.universal.sendData("update_pp", parameters);
 
             // Cleared before downloadPP so the old sprite is not shown for the new url.
             PlayerInfo.myInfo.profilePicture = null;

@@ -63,16 +63,16 @@ public class GameOverUI : MonoBehaviour, MatchUpdateDelegate {
 			titleText.text = (position != maxPos) ? "CONGRATULATIONS!" : "YOU LOST!";
 			if (position == maxPos) {
 				if (maxPos > 2) {
-					string teamBelow = "";
+					string standings = "";
 					List<Team> endedTeams = board.teamsEnded ();
 					for (int i = 0; i < endedTeams.Count; i++) {
 						var tm = endedTeams [i];
 						string name = tm.playerUI.playerName;
-						teamBelow += (i + 1) + ". " + name;
+						standings += (i + 1) + ". " + name;
 						if (i != endedTeams.Count - 1)
-							teamBelow += "\n";
+							standings += "\n";
 					}
-					descriptionText.text = teamBelow;
+					descriptionText.text = standings;
 
 				} else {
 					descriptionText.text = "YOU WERE LAST";

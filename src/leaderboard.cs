@@ -54,8 +54,8 @@ public class leaderboard : MonoBehaviour
         // most 15, so a list of 20 shows the top 15.
         localList = BuddiesUI.userBuddies.ToList();
         localList.Add(PlayerInfo.myInfo);
-        int c = System.Math.Min(localList.Count, 15);
-        localList = localList.OrderBy(o => o.leaderboardPosition).ToList().GetRange(0, c);
+        int count = System.Math.Min(localList.Count, 15);
+        localList = localList.OrderBy(o => o.leaderboardPosition).ToList().GetRange(0, count);
 
         // Expects a "global" array in the response; each element becomes one PlayerInfo.
         List<JToken> list = data.GetValue("global").ToObject<List<JToken>>();
