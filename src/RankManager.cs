@@ -14,10 +14,10 @@ public class RankManager : MonoBehaviour
     void Start()
     {
 
-        transform.Find("RankPanel").GetComponent<UIAnimator>().willOpenCallback = OnRankManagerStart;
+        transform.Find("RankPanel").GetComponent<UIAnimator>().willOpenCallback = OnRankPanelWillOpen;
     }
 
-    void OnRankManagerStart()
+    void OnRankPanelWillOpen()
     {
         int myRank = PlayerInfo.myInfo.rank.number;
         // Old rows are removed first so reopening the panel does not duplicate them.
