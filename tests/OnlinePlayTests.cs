@@ -188,6 +188,24 @@ public class OnlinePlayTests
 	}
 
 	[Fact]
+	public void TheOtherLeavingWhileOurRollIsUnderWayLeavesOnlyTheWin()
+	{
+		var b = StartedMatch("lrb");
+		uint coins = PlayerInfo.myInfo.coins;
+		LBClient.universal.autoPilotHumanTeam = true;
+		try {
+			// Our die still rolls when the other quits; its move reaches the server after the match ended there.
+			Harness.Run("call LudoBoard tryRoll 6");
+			b.Room("quit", new Dictionary<string, object>());
+			Harness.Until(() => PlayerInfo.myInfo.coins == coins + 190 && Board().teamMap[0].players.Any(p => p.path.totalSteps == 0));
+			Harness.Frames(60);
+		} finally { LBClient.universal.autoPilotHumanTeam = false; }
+		Assert.Contains("YOU'VE WON 190 COINS!", Harness.Screen);
+		Assert.DoesNotContain("AlertPopup", Harness.Screen);
+		Harness.NoExceptions();
+	}
+
+	[Fact]
 	public void SilenceShowsDisconnectedAndReconnectSyncsTheBoard()
 	{
 		var b = StartedMatch("dcb");

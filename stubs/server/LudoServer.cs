@@ -615,6 +615,7 @@ namespace LudoServerStub
         {
             rooms.TryGetValue(code, out var r);
             if (rf == "quit") { if (r != null && p.room == r) QuitRoom(p); return; }   // a late quit after the end is fine
+            if (r == null && (rf == "rolled_die" || rf == "move_pawn")) return;   // so is a late roll or move: the match ended under it
             if (r == null || p.room != r) { RoomError(p, rf, Result.NoSuchRoom); return; }
             if (rf == "start_match")
             {
